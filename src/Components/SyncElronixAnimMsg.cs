@@ -60,17 +60,17 @@ namespace DordaRio.Components
         }
 
         public static void PlaySynced(CharacterBody body, ElronixAnimator anim, string clip,
-                                      float fade, float speed)
+                                      float transition, float playbackRate)
         {
             // Plays locally first, whatever the authority, so the caller sees the clip at once.
-            anim?.CrossFade(clip, fade, speed, true);
+            anim?.CrossFade(clip, transition, playbackRate, true);
 
             if (!body || !body.hasEffectiveAuthority) return;
             // A netId of 0 means the body is not spawned on the network, so no client could find
             // it.
             if (body.netId.Value == 0u) return;
 
-            new SyncElronixAnimMsg(body.netId, clip, fade, speed)
+            new SyncElronixAnimMsg(body.netId, clip, transition, playbackRate)
                 .Send(NetworkDestination.Clients);
         }
     }

@@ -3,6 +3,7 @@ using EntityStates;
 using RoR2;
 using UnityEngine;
 using RoR2.Skills;
+using DordaRio.Assets;
 using DordaRio.Components;
 using DordaRio.Content;
 
@@ -102,7 +103,7 @@ namespace DordaRio.SkillStates
                 _zAnim?.SetPillarTrail(true, aoe);
 
                 _zSound?.PlayRandom(new[] { "swing_1", "swing_2", "swing_3" },
-                    volume: 0.85f, maxDist: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                    volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
             }
 
             var hitBoxGroup = FindHitBoxGroup("CleaveHitBox");
@@ -210,7 +211,7 @@ namespace DordaRio.SkillStates
                 {
                     // Finisher smash at the thrust point; scales with the AoE multiplier.
                     ElronixVFX.SpawnFinisherSmash(transform.position + _flatAimDir * 4.4f, _flatAimDir, 5.5f * aoe, aoe);
-                    _zSound?.Play("finisher_slam", volume: 0.85f, maxDist: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                    _zSound?.Play("finisher_slam", volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
                 }
 
                 if (isAuthority)
@@ -219,7 +220,7 @@ namespace DordaRio.SkillStates
                     if (_attack.Fire(hits) && hits.Count > 0)
                     {
                         _zSound?.PlayRandom(new[] { "impact_1", "impact_2", "impact_3" },
-                            volume: 0.85f, maxDist: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                            volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
                         ElronixVFX.SpawnImpactBurst(hits[0].transform.position, 2.2f * aoe);
                         _rage?.NotifyLandedAttackAuthority(5f);
                         // The rage controller is credited once per landed swing and once per enemy

@@ -3,6 +3,7 @@ using R2API.Networking.Interfaces;
 using RoR2;
 using RoR2.Projectile;
 using RoR2.UI;
+using DordaRio.Assets;
 using DordaRio.Components;
 using DordaRio.Content;
 using UnityEngine;
@@ -68,7 +69,7 @@ namespace DordaRio.SkillStates
                 // Wind-up grunt — fires once at charge start so the player
                 // hears that the move started. Max-charge cue fires
                 // in FixedUpdate when _charge first reaches 1.0.
-                _zSound?.Play("grunt_1", volume: 0.85f, maxDist: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                _zSound?.Play("grunt_1", volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
             }
 
             // Override the crosshair with the boulder-charge reticle while charging.
@@ -108,7 +109,7 @@ namespace DordaRio.SkillStates
             if (!_playedMaxCue && _charge >= 1f)
             {
                 _playedMaxCue = true;
-                _zSound?.Play("grunt_2", volume: 0.85f, maxDist: 26f,
+                _zSound?.Play("grunt_2", volume: 0.85f, maxDistance: 26f,
                               pitchMin: 0.94f, pitchMax: 1.06f);
             }
 
@@ -191,7 +192,7 @@ namespace DordaRio.SkillStates
                 // Throw whoosh — only played at commit time, so even short
                 // taps cue a swing.
                 _zSound?.PlayRandom(new[] { "throw_1", "throw_2" },
-                    volume: 0.85f, maxDist: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                    volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
             }
         }
 
@@ -297,7 +298,7 @@ namespace DordaRio.SkillStates
 
                 // Charge-up grunt at cast start so the player hears the
                 // wind-up before the main roar fires.
-                _zSound?.Play("grunt_2", volume: 0.75f, maxDist: 32f,
+                _zSound?.Play("grunt_2", volume: 0.75f, maxDistance: 32f,
                               pitchMin: 0.94f, pitchMax: 1.06f);
             }
         }
@@ -316,7 +317,7 @@ namespace DordaRio.SkillStates
 
                 // Roar audio and bubble VFX play on every peer.
                 _zSound?.PlayRandom(new[] { "roar_1", "roar_2" },
-                    volume: 1.0f, maxDist: 55f, pitchMin: 0.94f, pitchMax: 1.06f);
+                    volume: 1.0f, maxDistance: 55f, pitchMin: 0.94f, pitchMax: 1.06f);
 
                 ElronixVFX.SpawnRoarBubble(transform.position, roarRadius, aoe);
 

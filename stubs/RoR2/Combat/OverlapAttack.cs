@@ -1,0 +1,114 @@
+// Stand-in for RoR2's OverlapAttack: enemy hurtboxes that reach into a hitbox's box, each HealthComponent once per attack.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace RoR2
+{
+    public class OverlapAttack
+    {
+        public GameObject attacker;
+        public GameObject inflictor;
+        public TeamIndex teamIndex = TeamIndex.None;
+        public AttackerFiltering attackerFiltering = AttackerFiltering.Default;
+        public float damage = 1f;
+        public bool isCrit;
+        public float procCoefficient = 1f;
+        public HitBoxGroup hitBoxGroup;
+        public float pushAwayForce;
+        public Vector3 forceVector;
+        public DamageType damageType = DamageType.Generic;
+        public DamageColorIndex damageColorIndex = DamageColorIndex.Default;
+
+        // Health components this attack has hit (or been told to skip).
+        private readonly List<HealthComponent> _ignoredHealthComponents = new List<HealthComponent>();
+
+        // game: spelled with a lower-case 'a'.
+        public void addIgnoredHitList(HealthComponent healthComponent)
+        {
+            if (healthComponent && !_ignoredHealthComponents.Contains(healthComponent))
+            {
+                _ignoredHealthComponents.Add(healthComponent);
+            }
+        }
+
+        public void ResetIgnoredHealthComponents()
+        {
+            _ignoredHealthComponents.Clear();
+        }
+
+        // Hits every new enemy hurtbox overlapping a hitbox; true if any was hit.
+        public bool Fire(List<HurtBox> hitResults = null)
+        {
+            if (!hitBoxGroup || hitBoxGroup.hitBoxes == null)
+            {
+                return false;
+            }
+            List<HurtBox> newHits = new List<HurtBox>();
+            List<HealthComponent> newTargets = new List<HealthComponent>();
+            foreach (HitBox hitBox in hitBoxGroup.hitBoxes)
+            {
+                if (!hitBox || !hitBox.enabled || !hitBox.gameObject.activeInHierarchy)
+                {
+                    continue;
+                }
+                Transform t = hitBox.transform;
+                Vector3 centre = t.position;
+                Quaternion rotation = t.rotation;
+                Vector3 half = HitGeometry.Abs(t.lossyScale) * 0.5f;
+                foreach (HurtBox hurtBox in HostLoop.Live<HurtBox>())
+                {
+                    HealthComponent target = hurtBox.healthComponent;
+                    if (!hurtBox.enabled || !target || !target.alive)
+                    {
+                        continue;
+                    }
+                    if (_ignoredHealthComponents.Contains(target) || newTargets.Contains(target))
+                    {
+                        continue;
+                    }
+                    if (!HitGeometry.CanHit(target, attacker, teamIndex, attackerFiltering))
+                    {
+                        continue;
+                    }
+                    bool touches = HitGeometry.Touch(
+                        hurtBox.ClosestPoint,
+                        p => HitGeometry.ClosestPointOnBox(p, centre, rotation, half),
+                        centre,
+                        out Vector3 _);
+                    if (touches)
+                    {
+                        newTargets.Add(target);
+                        newHits.Add(hurtBox);
+                    }
+                }
+            }
+
+            foreach (HurtBox hurtBox in newHits)
+            {
+                HealthComponent target = hurtBox.healthComponent;
+                _ignoredHealthComponents.Add(target);
+                Vector3 position = hurtBox.transform.position;
+                Vector3 push = Vector3.zero;
+                if (attacker)
+                {
+                    Vector3 away = position - attacker.transform.position;
+                    push = away.sqrMagnitude > 1e-8f ? away.normalized * pushAwayForce : Vector3.zero;
+                }
+                target.TakeDamage(new DamageInfo
+                {
+                    attacker = attacker,
+                    inflictor = inflictor,
+                    damage = damage,
+                    crit = isCrit,
+                    procCoefficient = procCoefficient,
+                    damageType = damageType,
+                    damageColorIndex = damageColorIndex,
+                    position = position,
+                    force = forceVector + push
+                });
+                hitResults?.Add(hurtBox);
+            }
+            return newHits.Count > 0;
+        }
+    }
+}

@@ -1,0 +1,50 @@
+// Stand-in for RoR2's Util: sounds go to HostLoop.Sounds, network objects come from NetworkServer, plus safe look rotations and rolls.
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace RoR2
+{
+    public static class Util
+    {
+        // Records the Wwise event; returns a play id (the count of sounds so far).
+        public static uint PlaySound(string soundString, GameObject gameObject)
+        {
+            if (string.IsNullOrEmpty(soundString))
+            {
+                return 0u;
+            }
+            HostLoop.Sounds.Add((soundString, gameObject));
+            return (uint)HostLoop.Sounds.Count;
+        }
+
+        public static GameObject FindNetworkObject(NetworkInstanceId networkInstanceId)
+        {
+            return NetworkServer.FindLocalObject(networkInstanceId);
+        }
+
+        // LookRotation, or identity for a zero direction.
+        public static Quaternion QuaternionSafeLookRotation(Vector3 forward)
+        {
+            return forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward) : Quaternion.identity;
+        }
+
+        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards)
+        {
+            return forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
+        }
+
+        // True with the given percent chance (0..100), drawn from UnityEngine.Random.
+        public static bool CheckRoll(float percentChance)
+        {
+            if (percentChance <= 0f)
+            {
+                return false;
+            }
+            if (percentChance >= 100f)
+            {
+                return true;
+            }
+            return Random.value * 100f < percentChance;
+        }
+    }
+}

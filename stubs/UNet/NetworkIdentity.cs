@@ -1,0 +1,53 @@
+// Stand-in for UNet's NetworkIdentity, NetworkInstanceId and NetworkBehaviour (UnityEngine.Networking): ids and authority, no transport.
+namespace UnityEngine.Networking
+{
+    public struct NetworkInstanceId
+    {
+        public NetworkInstanceId(uint value)
+        {
+            Value = value;
+        }
+
+        public uint Value { get; }
+
+        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.Value == b.Value;
+
+        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.Value != b.Value;
+
+        public override bool Equals(object obj) => obj is NetworkInstanceId other && other.Value == Value;
+
+        public override int GetHashCode() => (int)Value;
+
+        public override string ToString() => Value.ToString();
+    }
+
+    public class NetworkIdentity : MonoBehaviour
+    {
+        // Not serialized: a copy starts unspawned (netId 0) and with authority.
+        public NetworkInstanceId netId { get; internal set; }
+
+        public bool hasAuthority { get; set; } = true;
+    }
+
+    public class NetworkBehaviour : MonoBehaviour
+    {
+        public NetworkInstanceId netId
+        {
+            get
+            {
+                NetworkIdentity identity = GetComponent<NetworkIdentity>();
+                return identity ? identity.netId : default;
+            }
+        }
+
+        // The identity's authority; true when the object has no NetworkIdentity.
+        public bool hasAuthority
+        {
+            get
+            {
+                NetworkIdentity identity = GetComponent<NetworkIdentity>();
+                return !identity || identity.hasAuthority;
+            }
+        }
+    }
+}
