@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using RoR2;
 using RoR2.UI;
 using TMPro;
@@ -21,10 +22,14 @@ namespace DordaRio.Example
     {
         private static readonly string[] Slots = { "primary", "secondary", "utility", "special" };
         private static bool _pluginLoaded;
+        // The animator keeps its clip private; the host reads it only to show which clip plays.
+        private static readonly FieldInfo ActiveClip = typeof(ElronixAnimator).GetField("_activeClip", BindingFlags.Instance | BindingFlags.NonPublic);
 
         private readonly float[] _holdUntil = new float[Slots.Length];
         private readonly HashSet<GameObject> _seenRoots = new HashSet<GameObject>();
         private readonly List<string> _spawned = new List<string>();
+        private readonly List<string> _clips = new List<string>();
+        private string _lastClip;
         private bool _jumpTap;
         private int _enemyCount;
 
@@ -34,6 +39,9 @@ namespace DordaRio.Example
         public HUD Hud { get; }
         public GameObject Display { get; }
         public List<CharacterBody> Enemies { get; } = new List<CharacterBody>();
+
+        /// <summary>The clip the survivor's animator plays now.</summary>
+        public string Clip => (ActiveClip.GetValue(Body.modelLocator.modelTransform.GetComponent<ElronixAnimator>()) as DordaRio.Assets.ElronixPoseClip)?.Name;
 
         /// <summary>Starts a fresh scene: stage, display model, the local player and its HUD.</summary>
         public Session()
@@ -96,6 +104,7 @@ namespace DordaRio.Example
             if (words.Length == 0) return new List<string>();
             int sounds = HostLoop.Sounds.Count, damage = HostLoop.Damage.Count, states = HostLoop.States.Count, messages = HostLoop.Messages.Count;
             _spawned.Clear();
+            _clips.Clear();
             var extra = new List<string>();
 
             switch (words[0])
@@ -148,6 +157,7 @@ namespace DordaRio.Example
 
             var lines = new List<string>();
             lines.AddRange(HostLoop.States.Skip(states).Where(s => s.Owner == Player).Select(s => $"state {s.Machine} {s.State}"));
+            lines.AddRange(_clips.Select(c => $"clip {c}"));
             lines.AddRange(HostLoop.Sounds.Skip(sounds).Select(s => $"sound {s.Name}"));
             lines.AddRange(_spawned.GroupBy(n => n).Select(g => $"spawn {g.Key} {g.Count()}"));
             lines.AddRange(HostLoop.Damage.Skip(damage).Select(d =>
@@ -243,6 +253,7 @@ namespace DordaRio.Example
                 _jumpTap = false;
             }
             HostLoop.Frame();
+            if (Player && Clip != _lastClip) _clips.Add(_lastClip = Clip);
             foreach (var root in HostLoop.SceneRoots)
                 if (_seenRoots.Add(root)) _spawned.Add(root.name);
         }

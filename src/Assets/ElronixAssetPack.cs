@@ -24,9 +24,7 @@ namespace DordaRio.Assets
         public static readonly List<ElronixMeshPart> SergeantPartMeshes = new List<ElronixMeshPart>();
         public static Mesh PillarMesh { get; private set; }
         public static Mesh RockMesh { get; private set; }
-        /// <summary>
-        /// The two optional Sergeant props stay null when the pack has no mesh for them.
-        /// </summary>
+        // The two optional Sergeant props stay null when the pack has no mesh for them.
         public static Mesh SergeantFeathersMesh { get; private set; }
         public static Mesh SergeantWeaponMesh { get; private set; }
 
@@ -54,26 +52,7 @@ namespace DordaRio.Assets
                 if (skeleton != null) ReadSkeleton(ReadLines(skeleton));
 
                 foreach (var entry in zip.Entries)
-                {
-                    if (!entry.FullName.StartsWith("textures/") || !entry.FullName.EndsWith(".png")) continue;
-                    var name = Path.GetFileNameWithoutExtension(entry.Name);
-                    byte[] bytes;
-                    using (var ms = new MemoryStream())
-                    {
-                        using (var s = entry.Open()) s.CopyTo(ms);
-                        bytes = ms.ToArray();
-                    }
-                    var tex = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-                    tex.LoadImage(bytes);
-                    tex.name = name;
-                    Textures[name] = tex;
-                    if (name.StartsWith("icon_"))
-                    {
-                        var sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
-                        sprite.name = name;
-                        Sprites[name] = sprite;
-                    }
-                }
+                    if (entry.FullName.StartsWith("textures/") && entry.Name.EndsWith(".png")) ReadTexture(entry);
 
                 var materials = zip.GetEntry("materials.txt");
                 if (materials != null) ReadMaterials(ReadLines(materials));
@@ -85,6 +64,21 @@ namespace DordaRio.Assets
                     else if (entry.FullName.StartsWith("meshes/")) StoreMesh(name, ReadMesh(ReadLines(entry)));
                 }
             }
+        }
+
+        private static void ReadTexture(ZipArchiveEntry entry)
+        {
+            var name = Path.GetFileNameWithoutExtension(entry.Name);
+            var bytes = new MemoryStream();
+            using (var s = entry.Open()) s.CopyTo(bytes);
+            var tex = new Texture2D(2, 2, TextureFormat.RGBA32, false);
+            tex.LoadImage(bytes.ToArray());
+            tex.name = name;
+            Textures[name] = tex;
+            if (!name.StartsWith("icon_")) return;
+            var sprite = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            Sprites[name] = sprite;
         }
 
         private static List<string[]> ReadLines(ZipArchiveEntry entry)
@@ -172,7 +166,7 @@ namespace DordaRio.Assets
         private static MeshData ReadMesh(List<string[]> lines)
         {
             var data = new MeshData();
-            List<int> tris = null;
+            var subTris = new List<List<int>>();
             foreach (var f in lines)
             {
                 switch (f[0])
@@ -181,17 +175,17 @@ namespace DordaRio.Assets
                     case "n": data.Normals.Add(V3(f, 1)); break;
                     case "uv": data.Uvs.Add(new Vector2(F(f[1]), F(f[2]))); break;
                     case "w": data.Weights.Add(ReadWeight(f)); break;
-                    case "f":
-                        if (tris == null) throw new InvalidDataException("triangle before any sub line");
-                        tris.Add(I(f[1])); tris.Add(I(f[2])); tris.Add(I(f[3])); break;
                     case "sub":
-                        if (tris != null) data.Subs[data.Subs.Count - 1].Indices = tris.ToArray();
                         data.Subs.Add(new ElronixSubmeshDef { Name = f[1], MaterialTag = f[2] });
-                        tris = new List<int>();
+                        subTris.Add(new List<int>());
+                        break;
+                    case "f":
+                        if (subTris.Count == 0) throw new InvalidDataException("triangle before any sub line");
+                        subTris[subTris.Count - 1].AddRange(new[] { I(f[1]), I(f[2]), I(f[3]) });
                         break;
                 }
             }
-            if (tris != null) data.Subs[data.Subs.Count - 1].Indices = tris.ToArray();
+            for (int i = 0; i < data.Subs.Count; i++) data.Subs[i].Indices = subTris[i].ToArray();
             return data;
         }
 
@@ -245,8 +239,8 @@ namespace DordaRio.Assets
             if (data.Uvs.Count == count) mesh.uv = data.Uvs.ToArray();
 
             var tris = new List<int>();
-            if (sub != null) tris.AddRange(sub.Indices ?? new int[0]);
-            else foreach (var s in data.Subs) tris.AddRange(s.Indices ?? new int[0]);
+            if (sub != null) tris.AddRange(sub.Indices);
+            else foreach (var s in data.Subs) tris.AddRange(s.Indices);
             mesh.triangles = tris.ToArray();
 
             if (data.Normals.Count == count) mesh.normals = data.Normals.ToArray();
