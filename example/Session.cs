@@ -217,11 +217,21 @@ namespace DordaRio.Example
         /// <summary>Holds a skill button for the given time, releases it, and lets the skill play out.</summary>
         public void Press(int slot, float seconds)
         {
+            Hold(slot, seconds);
+            Settle();
+        }
+
+        /// <summary>Holds a skill button for the given time; it is released on the frame after.</summary>
+        public void Hold(int slot, float seconds)
+        {
             if (slot < 0) return;
             _holdUntil[slot] = HostLoop.Now + seconds;
             RunFor(seconds);
-            _holdUntil[slot] = 0f;
-            // The skill plays out once released: until both machines are back in their main state.
+        }
+
+        /// <summary>Lets the skills play out: until both machines are back in their main state.</summary>
+        public void Settle()
+        {
             for (float t = 0f; t < 6f && !Idle(); t += HostLoop.FrameTime) Tick();
         }
 
