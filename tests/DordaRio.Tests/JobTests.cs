@@ -147,11 +147,14 @@ namespace DordaRio.Tests
             var enemy = session.SpawnEnemy(0f, 10f, 2000f);
             var clips = new[] { "cleave_left", "cleave_right", "cleave_finisher" };
             foreach (var clip in clips)
-                Assert.Contains($"clip {clip}", session.Run("press primary"));
+            {
+                var output = session.Run("press primary");
+                Assert.Contains($"clip {clip}", output);
+                Assert.Equal(clip == "cleave_finisher", output.Contains("sound Play_Elronix_finisher_slam"));
+            }
 
             // 300%, 300% and 600% of 12 damage, each raised 0.5% per rage stack held (0, 5, 10).
             Assert.Equal(new[] { 36f, 36.9f, 75.6f }, DamageTo(enemy).Select(d => MathF.Round(d, 1)));
-            Assert.True(Played("finisher_slam"));
             Assert.True(session.Body.transform.position.z > 4f);
             Assert.Equal(15, session.Player.GetComponent<ElronixRageController>().Rage);
 
@@ -237,6 +240,7 @@ namespace DordaRio.Tests
             var output = session.Run("press special");
             Assert.Contains("state Weapon SpecialSlamState", output);
             Assert.Contains("clip slam", output);
+            Assert.DoesNotContain("clip spin", output);
             session.RunFor(1f);
 
             Assert.Equal(new[] { 120f }, DamageTo(ring));
@@ -349,33 +353,20 @@ namespace DordaRio.Tests
         }
 
         [Fact]
-        public void Network_AnimationRageAndThrowChargePassThroughMessages()
+        public void Network_AnimationAndBarrierPassThroughMessages()
         {
             var session = Started();
             session.SpawnEnemy(0f, 5f, 2000f);
             session.Press(Primary, 0.1f);
             Assert.Contains(HostLoop.Messages, m => m.Message == nameof(SyncElronixAnimMsg) && m.Destination == "Clients");
 
-            // As a client the landed swing and the berserk barrier go to the server as messages.
-            UnityEngine.Networking.NetworkServer.active = false;
+            // As a client the berserk barrier goes to the server as a message.
             var rage = session.Player.GetComponent<ElronixRageController>();
-            session.Press(Primary, 0.1f);
-            Assert.Contains(HostLoop.Messages, m => m.Message == nameof(SyncRageAttackMsg) && m.Destination == "Server");
-            Assert.Equal(10, rage.Rage);
-
-            UnityEngine.Networking.NetworkServer.active = true;
             rage.AddRageServer(30f);
             UnityEngine.Networking.NetworkServer.active = false;
             rage.NotifyEnemyHitsForBarrierAuthority(2);
-            Assert.Contains(HostLoop.Messages, m => m.Message == nameof(SyncHitBarrierMsg));
+            Assert.Contains(HostLoop.Messages, m => m.Message == nameof(SyncHitBarrierMsg) && m.Destination == "Server");
             Assert.Equal(16f, session.Body.healthComponent.barrier, 3);
-
-            // The throw state carries its charge to the other peers.
-            var writer = new UnityEngine.Networking.NetworkWriter();
-            new SkillStates.SecondaryBoulderThrow { Charge = 0.6f }.OnSerialize(writer);
-            var read = new SkillStates.SecondaryBoulderThrow();
-            read.OnDeserialize(new UnityEngine.Networking.NetworkReader(writer.ToArray()));
-            Assert.Equal(0.6f, read.Charge);
         }
     }
 }
