@@ -9,16 +9,6 @@ namespace UnityEngine.Networking
         }
 
         public uint Value { get; }
-
-        public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.Value == b.Value;
-
-        public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.Value != b.Value;
-
-        public override bool Equals(object obj) => obj is NetworkInstanceId other && other.Value == Value;
-
-        public override int GetHashCode() => (int)Value;
-
-        public override string ToString() => Value.ToString();
     }
 
     public class NetworkIdentity : MonoBehaviour
@@ -37,16 +27,6 @@ namespace UnityEngine.Networking
             {
                 NetworkIdentity identity = GetComponent<NetworkIdentity>();
                 return identity ? identity.netId : default;
-            }
-        }
-
-        // The identity's authority; true when the object has no NetworkIdentity.
-        public bool hasAuthority
-        {
-            get
-            {
-                NetworkIdentity identity = GetComponent<NetworkIdentity>();
-                return !identity || identity.hasAuthority;
             }
         }
     }

@@ -22,10 +22,6 @@ namespace UnityEngine.Networking
 
         public void Write(int value) => _writer.Write(value);
 
-        public void Write(uint value) => _writer.Write(value);
-
-        public void Write(bool value) => _writer.Write(value);
-
         public byte[] ToArray()
         {
             _writer.Flush();
@@ -49,9 +45,5 @@ namespace UnityEngine.Networking
         public float ReadSingle() => _reader.ReadSingle();
 
         public int ReadInt32() => _reader.ReadInt32();
-
-        public uint ReadUInt32() => _reader.ReadUInt32();
-
-        public bool ReadBoolean() => _reader.ReadBoolean();
     }
 }

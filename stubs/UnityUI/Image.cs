@@ -1,4 +1,4 @@
-// Stand-in for Unity UI's Graphic and Image (UnityEngine.UI): colour, sprite and fill settings held, nothing drawn.
+// Stand-in for Unity UI's Graphic and Image (UnityEngine.UI): colour and fill settings held, nothing drawn.
 namespace UnityEngine.UI
 {
     public abstract class Graphic : MonoBehaviour
@@ -28,7 +28,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private float _fillAmount = 1f;
 
-        [field: SerializeField] public Sprite sprite { get; set; }
         [field: SerializeField] public Type type { get; set; } = Type.Simple;
         [field: SerializeField] public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
 

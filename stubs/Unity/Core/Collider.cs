@@ -11,12 +11,9 @@ namespace UnityEngine
         public bool enabled
         {
             get => _enabled;
-            set => _enabled = value;
         }
 
-        [field: SerializeField] public bool isTrigger { get; set; }
-
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        [field: SerializeField] public bool isTrigger { get; }
 
         // The point of the shape nearest to position (position itself when inside).
         public virtual Vector3 ClosestPoint(Vector3 position) => transform.position;
@@ -47,7 +44,7 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        [field: SerializeField] public Vector3 center { get; set; }
+        [field: SerializeField] public Vector3 center { get; }
         [field: SerializeField] public Vector3 size { get; set; } = Vector3.one;
 
         public override Vector3 ClosestPoint(Vector3 position)
@@ -118,7 +115,7 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        [field: SerializeField] public Vector3 center { get; set; }
+        [field: SerializeField] public Vector3 center { get; }
         [field: SerializeField] public float radius { get; set; } = 0.5f;
 
         private float WorldRadius
@@ -157,7 +154,7 @@ namespace UnityEngine
         [field: SerializeField] public float radius { get; set; } = 0.5f;
         [field: SerializeField] public float height { get; set; } = 2f;
         // 0 = x, 1 = y, 2 = z
-        [field: SerializeField] public int direction { get; set; } = 1;
+        [field: SerializeField] public int direction { get; } = 1;
 
         // The world segment between the two cap centres, and the world radius.
         private void Shape(out Vector3 a, out Vector3 b, out float r)

@@ -25,21 +25,15 @@ namespace UnityEngine
             }
         }
 
-        public Component GetComponent(Type type) => _gameObject.GetComponent(type);
-
         public T GetComponent<T>() => _gameObject.GetComponent<T>();
 
         public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
-
-        public T[] GetComponentsInChildren<T>() => _gameObject.GetComponentsInChildren<T>();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInChildren<T>() => _gameObject.GetComponentInChildren<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive) => _gameObject.GetComponentInChildren<T>(includeInactive);
-
-        public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -49,21 +43,7 @@ namespace UnityEngine
         public bool enabled
         {
             get => _enabled;
-            set
-            {
-                if (_enabled == value)
-                {
-                    return;
-                }
-                _enabled = value;
-                if (this is MonoBehaviour behaviour)
-                {
-                    Lifecycle.Refresh(behaviour);
-                }
-            }
         }
-
-        public bool isActiveAndEnabled => _enabled && _gameObject != null && Lifecycle.IsLive(_gameObject);
     }
 
     public class MonoBehaviour : Behaviour

@@ -188,18 +188,5 @@ namespace UnityEngine
             var all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default;
         }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = _transform; t != null; t = t._parent)
-            {
-                var found = t._gameObject.GetComponent<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default;
-        }
     }
 }

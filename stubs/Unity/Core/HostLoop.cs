@@ -98,8 +98,6 @@ namespace UnityEngine
             return (GameObject)Cloner.Clone(original, name, true, null, false, null, null);
         }
 
-        public static bool IsInScene(GameObject go) => Lifecycle.IsInScene(go);
-
         // Components of type T (enabled or not) on active-in-hierarchy scene objects, not destroyed.
         public static IEnumerable<T> Live<T>() where T : Component
         {

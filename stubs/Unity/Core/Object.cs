@@ -21,8 +21,6 @@ namespace UnityEngine
 
         internal virtual void SetName(string value) => _name = value;
 
-        public int GetInstanceID() => _instanceId;
-
         public static implicit operator bool(Object obj) => !(obj is null) && !obj._destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -60,11 +58,6 @@ namespace UnityEngine
             return (T)Cloner.Clone(original, null, false, null, false, position, rotation);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Clone(original, null, false, parent, false, null, null);
-        }
-
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
             return (T)Cloner.Clone(original, null, false, parent, worldPositionStays, null, null);
@@ -87,12 +80,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent)
         {
             m_Type0 = requiredComponent;
-        }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2)
-        {
-            m_Type0 = requiredComponent;
-            m_Type1 = requiredComponent2;
         }
     }
 }

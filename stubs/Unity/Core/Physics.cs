@@ -1,4 +1,4 @@
-// Stand-in for Unity's Physics queries (UnityEngine): Raycast and OverlapSphere against the Box, Sphere and
+// Stand-in for Unity's Physics queries (UnityEngine): Raycast against the Box, Sphere and
 // Capsule colliders of live scene objects; Ray, RaycastHit, LayerMask. No solver.
 using System.Collections.Generic;
 
@@ -8,15 +8,13 @@ namespace UnityEngine
     {
         UseGlobal = 0,
         Ignore = 1,
-        Collide = 2,
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -30f, 0f);
+        public static Vector3 gravity { get; } = new Vector3(0f, -30f, 0f);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
@@ -38,33 +36,6 @@ namespace UnityEngine
                 }
             }
             return found;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
-        // Colliders whose shape reaches within radius of position.
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            var result = new List<Collider>();
-            foreach (var collider in Candidates(layerMask, queryTriggerInteraction))
-            {
-                if ((collider.ClosestPoint(position) - position).sqrMagnitude <= radius * radius)
-                {
-                    result.Add(collider);
-                }
-            }
-            return result.ToArray();
         }
 
         private static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction triggers)
@@ -94,16 +65,12 @@ namespace UnityEngine
         public Vector3 origin
         {
             get => _origin;
-            set => _origin = value;
         }
 
         public Vector3 direction
         {
             get => _direction;
-            set => _direction = value.normalized;
         }
-
-        public Vector3 GetPoint(float distance) => _origin + _direction * distance;
     }
 
     public struct RaycastHit
@@ -112,18 +79,11 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public struct LayerMask
     {
         private int _mask;
-
-        public int value
-        {
-            get => _mask;
-            set => _mask = value;
-        }
 
         public static implicit operator int(LayerMask mask) => mask._mask;
 

@@ -71,7 +71,5 @@ namespace UnityEngine
         public Color GetColor(string name) => _colors.TryGetValue(name, out Color value) ? value : Color.white;
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float value) ? value : 0f;
     }
 }

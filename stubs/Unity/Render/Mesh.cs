@@ -26,10 +26,6 @@ namespace UnityEngine
             this.center = center;
             this.size = size;
         }
-
-        public Vector3 extents => size * 0.5f;
-        public Vector3 min => center - extents;
-        public Vector3 max => center + extents;
     }
 
     public class Mesh : Object
@@ -94,34 +90,6 @@ namespace UnityEngine
             }
         }
 
-        public int subMeshCount
-        {
-            get => _subMeshes.Count;
-            set
-            {
-                while (_subMeshes.Count > Math.Max(1, value))
-                {
-                    _subMeshes.RemoveAt(_subMeshes.Count - 1);
-                }
-                while (_subMeshes.Count < value)
-                {
-                    _subMeshes.Add(new int[0]);
-                }
-            }
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            if (submesh < 0 || submesh >= _subMeshes.Count)
-            {
-                throw new ArgumentOutOfRangeException(nameof(submesh));
-            }
-            CheckIndices(triangles);
-            _subMeshes[submesh] = Copy(triangles);
-        }
-
-        public int[] GetTriangles(int submesh) => (int[])_subMeshes[submesh].Clone();
-
         public void Clear()
         {
             _vertices = new Vector3[0];
@@ -166,18 +134,6 @@ namespace UnityEngine
                 max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
             }
             bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
-
-        // A copy for MeshFilter.mesh, which gives each filter its own mesh as Unity does.
-        internal Mesh Duplicate()
-        {
-            var copy = new Mesh
-            {
-                name = name,
-                _vertices = _vertices, _normals = _normals, _uv = _uv, _boneWeights = _boneWeights,
-                _bindposes = _bindposes, _subMeshes = new List<int[]>(_subMeshes), bounds = bounds,
-            };
-            return copy;
         }
 
         private void CheckIndices(int[] indices)

@@ -74,8 +74,6 @@ namespace UnityEngine
         public LimitVelocityOverLifetimeModule limitVelocityOverLifetime => new LimitVelocityOverLifetimeModule(_limitVelocityOverLifetime);
         public NoiseModule noise => new NoiseModule(_noise);
 
-        public bool isPlaying => _playing;
-
         public void Play(bool withChildren = true)
         {
             foreach (ParticleSystem system in Targets(withChildren))
@@ -183,16 +181,8 @@ namespace UnityEngine
 
             public bool enabled { get => _d.enabled; set => _d.enabled = value; }
             public MinMaxCurve rateOverTime { get => _d.rateOverTime; set => _d.rateOverTime = value; }
-            public int burstCount => _d.bursts.Length;
 
             public void SetBursts(Burst[] bursts) => _d.bursts = bursts == null ? new Burst[0] : (Burst[])bursts.Clone();
-
-            public int GetBursts(Burst[] bursts)
-            {
-                int count = Math.Min(bursts.Length, _d.bursts.Length);
-                Array.Copy(_d.bursts, bursts, count);
-                return count;
-            }
         }
 
         public struct ShapeModule
@@ -316,7 +306,6 @@ namespace UnityEngine
             public Color color
             {
                 get => colorMax;
-                set => colorMax = value;
             }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);

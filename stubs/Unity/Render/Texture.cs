@@ -11,14 +11,11 @@ namespace UnityEngine
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
     }
 
     public enum FilterMode
     {
-        Point = 0,
         Bilinear = 1,
-        Trilinear = 2,
     }
 
     public class Texture : Object
@@ -49,8 +46,6 @@ namespace UnityEngine
             }
             _pixels = (Color32[])colors.Clone();
         }
-
-        public Color32[] GetPixels32() => _pixels != null ? (Color32[])_pixels.Clone() : new Color32[width * height];
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
