@@ -58,13 +58,9 @@ namespace UnityEngine.AddressableAssets
 
             root.AddComponent<NetworkIdentity>();
             var body = root.AddComponent<CharacterBody>();
-            body.baseNameToken = "CROCO_BODY_NAME";
             body.subtitleNameToken = "CROCO_BODY_SUBTITLE";
-            body.bodyFlags = CharacterBody.BodyFlags.ImmuneToGoo;
             body.baseMaxHealth = 160f;
             body.levelMaxHealth = 48f;
-            body.baseRegen = 2.5f;
-            body.levelRegen = 0.5f;
             body.baseDamage = 15f;
             body.levelDamage = 3f;
             body.baseArmor = 20f;
@@ -84,34 +80,22 @@ namespace UnityEngine.AddressableAssets
             capsule.height = 3f;
             root.AddComponent<InputBankTest>();
 
-            var cameraParams = ScriptableObject.CreateInstance<CharacterCameraParams>();
-            cameraParams.name = "ccpCroco";
-            cameraParams.data = new CharacterCameraParamsData
-            {
-                minPitch = -70f,
-                maxPitch = 70f,
-                wallCushion = 0.1f,
-                pivotVerticalOffset = 1.6f,
-                idealLocalCameraPos = new Vector3(0f, 0f, -12f)
-            };
-            root.AddComponent<CameraTargetParams>().cameraParams = cameraParams;
+            root.AddComponent<CameraTargetParams>();
 
             var characterModel = model.AddComponent<CharacterModel>();
-            characterModel.body = body;
             characterModel.baseRendererInfos = new[]
             {
                 new CharacterModel.RendererInfo { renderer = meshRenderer, defaultMaterial = meshRenderer.sharedMaterial }
             };
             var modelLocator = root.AddComponent<ModelLocator>();
             modelLocator.modelTransform = model.transform;
-            modelLocator.modelBaseTransform = modelBase.transform;
 
             var skillLocator = root.AddComponent<SkillLocator>();
-            skillLocator.primary = Slot(root, "CrocoPrimary");
-            skillLocator.secondary = Slot(root, "CrocoSecondary");
-            skillLocator.utility = Slot(root, "CrocoUtility");
-            skillLocator.special = Slot(root, "CrocoSpecial");
-            GenericSkill passive = Slot(root, "CrocoPassive");
+            skillLocator.primary = root.AddComponent<GenericSkill>();
+            skillLocator.secondary = root.AddComponent<GenericSkill>();
+            skillLocator.utility = root.AddComponent<GenericSkill>();
+            skillLocator.special = root.AddComponent<GenericSkill>();
+            root.AddComponent<GenericSkill>();
 
             var bodyMachine = root.AddComponent<EntityStateMachine>();
             bodyMachine.customName = "Body";
@@ -123,7 +107,7 @@ namespace UnityEngine.AddressableAssets
             weaponMachine.initialStateType = new SerializableEntityStateType(typeof(Idle));
 
             root.AddComponent<CharacterDeathBehavior>().deathState = new SerializableEntityStateType(typeof(GenericCharacterDeath));
-            root.AddComponent<CrocoDamageTypeController>().passiveSkillSlot = passive;
+            root.AddComponent<CrocoDamageTypeController>();
             return root;
         }
 
@@ -147,14 +131,11 @@ namespace UnityEngine.AddressableAssets
             var rigidbody = root.AddComponent<Rigidbody>();
             rigidbody.useGravity = true;
             root.AddComponent<SphereCollider>().radius = 1f;
-            var explosion = root.AddComponent<ProjectileImpactExplosion>();
-            explosion.blastRadius = 8f;
+            root.AddComponent<ProjectileImpactExplosion>();
             root.AddComponent<ProjectileSingleTargetImpact>();
-            root.AddComponent<ProjectileSteerTowardTarget>().rotationSpeed = 90f;
-            var directional = root.AddComponent<ProjectileDirectionalTargetFinder>();
-            directional.lookRange = 100f;
-            directional.lookCone = 20f;
-            root.AddComponent<ProjectileSphereTargetFinder>().lookRange = 20f;
+            root.AddComponent<ProjectileSteerTowardTarget>();
+            root.AddComponent<ProjectileDirectionalTargetFinder>();
+            root.AddComponent<ProjectileSphereTargetFinder>();
             root.AddComponent<ProjectileTargetComponent>();
             var antiGravity = root.AddComponent<AntiGravityForce>();
             antiGravity.rb = rigidbody;
@@ -177,12 +158,9 @@ namespace UnityEngine.AddressableAssets
         {
             GameObject root = HostLoop.CreatePrefab(name);
             Particles(Child(root, "Particles"), new Color(0.9f, 0.85f, 0.8f, 0.5f));
-            root.AddComponent<EffectComponent>().soundName = "Play_" + name;
+            root.AddComponent<EffectComponent>();
             root.AddComponent<VFXAttributes>();
-            var shake = root.AddComponent<ShakeEmitter>();
-            shake.wave = new Wave { amplitude = 1f, frequency = 20f };
-            shake.duration = 0.3f;
-            shake.radius = 20f;
+            root.AddComponent<ShakeEmitter>();
             root.AddComponent<NetworkIdentity>();
             root.AddComponent<EffectStartSound>().soundString = "Play_" + name;
             return root;
@@ -193,13 +171,6 @@ namespace UnityEngine.AddressableAssets
             var child = new GameObject(name);
             child.transform.SetParent(parent.transform, false);
             return child;
-        }
-
-        private static GenericSkill Slot(GameObject root, string slotName)
-        {
-            var slot = root.AddComponent<GenericSkill>();
-            slot.skillName = slotName;
-            return slot;
         }
 
         private static void Particles(GameObject go, Color color)

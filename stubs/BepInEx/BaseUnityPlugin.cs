@@ -12,8 +12,6 @@ namespace BepInEx
 
         // The plugin's DLL.
         public string Location { get; internal set; }
-
-        public BaseUnityPlugin Instance { get; internal set; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -31,8 +29,7 @@ namespace BepInEx
                     _info = new PluginInfo
                     {
                         Metadata = type.GetCustomAttribute<BepInPlugin>(),
-                        Location = type.Assembly.Location,
-                        Instance = this
+                        Location = type.Assembly.Location
                     };
                 }
                 return _info;

@@ -11,10 +11,6 @@ namespace EntityStates
         protected float moveSpeedStat;
         protected float critStat;
 
-        // What the last StartAimMode asked for (there is no character direction to turn).
-        protected Ray aimModeRay;
-        protected float aimModeDuration;
-
         public override void OnEnter()
         {
             base.OnEnter();
@@ -39,15 +35,9 @@ namespace EntityStates
             return t ? new Ray(t.position, t.forward) : new Ray(Vector3.zero, Vector3.forward);
         }
 
+        // There is no character direction to turn.
         protected void StartAimMode(Ray aimRay, float duration = 2f, bool snap = false)
         {
-            aimModeRay = aimRay;
-            aimModeDuration = duration;
-        }
-
-        protected void StartAimMode(float duration = 2f, bool snap = false)
-        {
-            StartAimMode(GetAimRay(), duration, snap);
         }
 
         // True with a chance of critStat percent.

@@ -26,11 +26,7 @@ namespace EntityStates
 
         protected SkillLocator skillLocator => Get<SkillLocator>();
 
-        protected HealthComponent healthComponent => Get<HealthComponent>();
-
         protected ModelLocator modelLocator => Get<ModelLocator>();
-
-        protected TeamComponent teamComponent => Get<TeamComponent>();
 
         // The body's effective authority; without a body, the object's NetworkIdentity (true when it has none).
         protected bool isAuthority

@@ -6,10 +6,6 @@ namespace EntityStates
         Any,
         Skill,
         PrioritySkill,
-        Pain,
-        Stun,
-        Frozen,
-        Vehicle,
         Death
     }
 }

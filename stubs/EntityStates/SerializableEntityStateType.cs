@@ -20,17 +20,6 @@ namespace EntityStates
             this.stateType = stateType;
         }
 
-        public SerializableEntityStateType(string typeName)
-        {
-            _typeName = typeName;
-        }
-
-        public string typeName
-        {
-            get => _typeName;
-            set => _typeName = value;
-        }
-
         // Null unless the name resolves to a subclass of EntityState.
         public Type stateType
         {

@@ -25,8 +25,6 @@ namespace R2API
             SkinDef def = ScriptableObject.CreateInstance<SkinDef>();
             def.name = skin.Name;
             def.nameToken = skin.NameToken;
-            def.icon = skin.Icon;
-            def.rootObject = skin.RootObject;
             def.baseSkins = skin.BaseSkins ?? Array.Empty<SkinDef>();
             Transform root = skin.RootObject ? skin.RootObject.transform : null;
 

@@ -16,9 +16,6 @@ namespace R2API.Networking
     {
         private static readonly List<Type> _messageTypes = new List<Type>();
 
-        // Stand-in only: the registered message types, in order.
-        public static IReadOnlyList<Type> RegisteredMessageTypes => _messageTypes;
-
         public static bool RegisterMessageType<TMessage>() where TMessage : INetMessage, new()
         {
             if (_messageTypes.Contains(typeof(TMessage)))

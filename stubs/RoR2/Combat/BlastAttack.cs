@@ -18,7 +18,6 @@ namespace RoR2
         {
             public HurtBox hurtBox;
             public Vector3 hitPosition;
-            public Vector3 hitNormal;
             public float distanceSqr;
         }
 
@@ -40,7 +39,6 @@ namespace RoR2
         public Vector3 bonusForce;
         public bool crit;
         public DamageType damageType = DamageType.Generic;
-        public DamageColorIndex damageColorIndex = DamageColorIndex.Default;
         public float procCoefficient = 1f;
 
         // Hit points are sorted nearest first.
@@ -79,7 +77,6 @@ namespace RoR2
                 {
                     hurtBox = hurtBox,
                     hitPosition = point,
-                    hitNormal = distanceSqr > 1e-8f ? offset.normalized : Vector3.up,
                     distanceSqr = distanceSqr
                 };
             }
@@ -93,14 +90,9 @@ namespace RoR2
                 hit.hurtBox.healthComponent.TakeDamage(new DamageInfo
                 {
                     attacker = attacker,
-                    inflictor = inflictor,
                     damage = baseDamage * scale,
                     crit = crit,
-                    procCoefficient = procCoefficient * scale,
-                    damageType = damageType,
-                    damageColorIndex = damageColorIndex,
-                    position = hit.hitPosition,
-                    force = hit.hitNormal * (baseForce * scale) + bonusForce
+                    position = hit.hitPosition
                 });
             }
             return new Result { hitCount = hits.Count, hitPoints = hits.ToArray() };

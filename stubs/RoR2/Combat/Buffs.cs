@@ -14,7 +14,6 @@ namespace RoR2
         public bool canStack;
         public bool isDebuff;
         public bool isHidden;
-        public bool isCooldown;
         public Color buffColor = Color.white;
         public Sprite iconSprite;
 
@@ -50,18 +49,6 @@ namespace RoR2
         {
             int i = (int)buffIndex;
             return i >= 0 && i < _buffDefs.Count ? _buffDefs[i] : null;
-        }
-
-        public static BuffIndex FindBuffIndex(string buffName)
-        {
-            for (int i = 0; i < _buffDefs.Count; i++)
-            {
-                if (_buffDefs[i] != null && _buffDefs[i].name == buffName)
-                {
-                    return (BuffIndex)i;
-                }
-            }
-            return BuffIndex.None;
         }
     }
 

@@ -9,7 +9,6 @@ namespace RoR2
     {
         public enum SortMode
         {
-            None,
             Distance,
             Angle
         }

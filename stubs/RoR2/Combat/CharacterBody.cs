@@ -12,12 +12,7 @@ namespace RoR2
         [Flags]
         public enum BodyFlags : uint
         {
-            None = 0,
-            IgnoreFallDamage = 1u << 0,
-            Mechanical = 1u << 1,
-            Masterless = 1u << 2,
-            ImmuneToGoo = 1u << 3,
-            SprintAnyDirection = 1u << 5
+            None = 0
         }
 
         private struct TimedBuff
@@ -32,7 +27,6 @@ namespace RoR2
         public GameObject preferredPodPrefab;
         public BodyFlags bodyFlags;
         public BodyIndex bodyIndex = BodyIndex.None;
-        public bool isPlayerControlled;
 
         public float baseMaxHealth;
         public float levelMaxHealth;
@@ -63,8 +57,6 @@ namespace RoR2
         private bool _isSprinting;
 
         public float maxHealth { get; private set; }
-        public float regen { get; private set; }
-        public float maxShield { get; private set; }
         public float damage { get; private set; }
         public float attackSpeed { get; private set; }
         public float moveSpeed { get; private set; }
@@ -79,7 +71,6 @@ namespace RoR2
 
         public bool isSprinting
         {
-            get => _isSprinting;
             set
             {
                 if (_isSprinting != value)
@@ -92,9 +83,7 @@ namespace RoR2
 
         public HealthComponent healthComponent => GetComponent<HealthComponent>();
         public TeamComponent teamComponent => GetComponent<TeamComponent>();
-        public InputBankTest inputBank => GetComponent<InputBankTest>();
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
-        public SkillLocator skillLocator => GetComponent<SkillLocator>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
 
         // NetworkIdentity.hasAuthority of the object; true when it has none.
@@ -108,20 +97,6 @@ namespace RoR2
         }
 
         public Vector3 corePosition => transform.position;
-
-        // The bottom of the motor's capsule (the body's transform sits at the capsule centre).
-        public Vector3 footPosition
-        {
-            get
-            {
-                KinematicCharacterController.KinematicCharacterMotor motor = GetComponent<KinematicCharacterController.KinematicCharacterMotor>();
-                if (motor)
-                {
-                    return transform.position + Vector3.up * (motor.CapsuleYOffset - motor.CapsuleHeight * 0.5f);
-                }
-                return transform.position;
-            }
-        }
 
         private void Awake()
         {
@@ -160,8 +135,6 @@ namespace RoR2
         {
             float levelBonus = autoCalculateLevelStats ? Mathf.Max(0f, level - 1f) : 0f;
             maxHealth = baseMaxHealth + levelMaxHealth * levelBonus;
-            regen = baseRegen + levelRegen * levelBonus;
-            maxShield = baseMaxShield + levelMaxShield * levelBonus;
             float baseDamageNow = baseDamage + levelDamage * levelBonus;
             float baseAttackSpeedNow = baseAttackSpeed + levelAttackSpeed * levelBonus;
             float baseMoveSpeedNow = baseMoveSpeed + levelMoveSpeed * levelBonus;

@@ -4,24 +4,18 @@ using UnityEngine;
 
 namespace RoR2
 {
-    // game: a [Flags] uint wrapped in DamageTypeCombo; the plain enum is enough here. Only recorded on the hit.
+    // game: a [Flags] uint wrapped in DamageTypeCombo; the plain enum is enough here. Only held by the attacks.
     [Flags]
     public enum DamageType : uint
     {
         Generic = 0,
-        NonLethal = 1u << 0,
-        BypassArmor = 1u << 1,
         Stun1s = 1u << 5,
         Nullify = 1u << 10
     }
 
     public enum DamageColorIndex : byte
     {
-        Default,
-        Bleed,
-        Heal,
-        Item,
-        WeakPoint
+        Default
     }
 
     public enum AttackerFiltering
@@ -37,11 +31,6 @@ namespace RoR2
         public float damage;
         public bool crit;
         public GameObject attacker;
-        public GameObject inflictor;
         public Vector3 position;
-        public Vector3 force;
-        public float procCoefficient = 1f;
-        public DamageType damageType = DamageType.Generic;
-        public DamageColorIndex damageColorIndex = DamageColorIndex.Default;
     }
 }

@@ -30,8 +30,6 @@ namespace RoR2
             }
         }
 
-        public float combinedHealth => health + barrier;
-
         private void Start()
         {
             CharacterBody b = body;

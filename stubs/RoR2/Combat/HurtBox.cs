@@ -7,10 +7,7 @@ namespace RoR2
     {
         public enum DamageModifier
         {
-            Normal,
-            SniperTarget,
-            Weak,
-            Barrier
+            Normal
         }
 
         public HealthComponent healthComponent;

@@ -11,7 +11,6 @@ namespace RoR2
             public bool wasDown;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {
@@ -50,11 +49,6 @@ namespace RoR2
         {
             get => _moveVector;
             set => _moveVector = value;
-        }
-
-        public Ray GetAimRay()
-        {
-            return new Ray(aimOrigin, aimDirection);
         }
 
         // End of frame: this frame's presses are no longer fresh.

@@ -17,7 +17,6 @@ namespace RoR2
         public float pushAwayForce;
         public Vector3 forceVector;
         public DamageType damageType = DamageType.Generic;
-        public DamageColorIndex damageColorIndex = DamageColorIndex.Default;
 
         // Health components this attack has hit (or been told to skip).
         private readonly List<HealthComponent> _ignoredHealthComponents = new List<HealthComponent>();
@@ -29,11 +28,6 @@ namespace RoR2
             {
                 _ignoredHealthComponents.Add(healthComponent);
             }
-        }
-
-        public void ResetIgnoredHealthComponents()
-        {
-            _ignoredHealthComponents.Clear();
         }
 
         // Hits every new enemy hurtbox overlapping a hitbox; true if any was hit.
@@ -88,23 +82,12 @@ namespace RoR2
                 HealthComponent target = hurtBox.healthComponent;
                 _ignoredHealthComponents.Add(target);
                 Vector3 position = hurtBox.transform.position;
-                Vector3 push = Vector3.zero;
-                if (attacker)
-                {
-                    Vector3 away = position - attacker.transform.position;
-                    push = away.sqrMagnitude > 1e-8f ? away.normalized * pushAwayForce : Vector3.zero;
-                }
                 target.TakeDamage(new DamageInfo
                 {
                     attacker = attacker,
-                    inflictor = inflictor,
                     damage = damage,
                     crit = isCrit,
-                    procCoefficient = procCoefficient,
-                    damageType = damageType,
-                    damageColorIndex = damageColorIndex,
-                    position = position,
-                    force = forceVector + push
+                    position = position
                 });
                 hitResults?.Add(hurtBox);
             }

@@ -9,8 +9,6 @@ namespace RoR2
         Neutral = 0,
         Player = 1,
         Monster = 2,
-        Lunar = 3,
-        Void = 4,
         Count = 5
     }
 
@@ -18,20 +16,11 @@ namespace RoR2
     {
         public byte a;
 
-        public static readonly TeamMask none = default;
         public static readonly TeamMask all = new TeamMask { a = (byte)((1 << (int)TeamIndex.Count) - 1) };
 
         public bool HasTeam(TeamIndex teamIndex)
         {
             return teamIndex >= 0 && teamIndex < TeamIndex.Count && (a & (1 << (int)teamIndex)) != 0;
-        }
-
-        public void AddTeam(TeamIndex teamIndex)
-        {
-            if (teamIndex >= 0 && teamIndex < TeamIndex.Count)
-            {
-                a |= (byte)(1 << (int)teamIndex);
-            }
         }
 
         public void RemoveTeam(TeamIndex teamIndex)

@@ -27,24 +27,5 @@ namespace RoR2
         {
             return forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward) : Quaternion.identity;
         }
-
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward, Vector3 upwards)
-        {
-            return forward.sqrMagnitude > Mathf.Epsilon ? Quaternion.LookRotation(forward, upwards) : Quaternion.identity;
-        }
-
-        // True with the given percent chance (0..100), drawn from UnityEngine.Random.
-        public static bool CheckRoll(float percentChance)
-        {
-            if (percentChance <= 0f)
-            {
-                return false;
-            }
-            if (percentChance >= 100f)
-            {
-                return true;
-            }
-            return Random.value * 100f < percentChance;
-        }
     }
 }

@@ -15,12 +15,6 @@ namespace RoR2
         private static readonly List<GameObject> _pending = new List<GameObject>();
         private static readonly List<GameObject> _bodyPrefabs = new List<GameObject>();
 
-        public static int bodyCount => _bodyPrefabs.Count;
-
-        public static bool availability { get; private set; }
-
-        public static IEnumerable<GameObject> allBodyPrefabs => _bodyPrefabs;
-
         // Stand-in only: what ContentAddition.AddBody hands over; indexed at the next Init.
         internal static void AddBodyPrefab(GameObject bodyPrefab)
         {
@@ -55,7 +49,6 @@ namespace RoR2
                 }
             }
             _pending.Clear();
-            availability = true;
             yield break;
         }
 
@@ -69,24 +62,6 @@ namespace RoR2
                 }
             }
             return BodyIndex.None;
-        }
-
-        public static BodyIndex FindBodyIndex(GameObject bodyObject)
-        {
-            CharacterBody body = bodyObject ? bodyObject.GetComponent<CharacterBody>() : null;
-            return body ? body.bodyIndex : BodyIndex.None;
-        }
-
-        public static GameObject GetBodyPrefab(BodyIndex bodyIndex)
-        {
-            int i = (int)bodyIndex;
-            return i >= 0 && i < _bodyPrefabs.Count ? _bodyPrefabs[i] : null;
-        }
-
-        public static string GetBodyName(BodyIndex bodyIndex)
-        {
-            GameObject prefab = GetBodyPrefab(bodyIndex);
-            return prefab ? prefab.name : null;
         }
 
         private static void RunCoroutine(IEnumerator routine)

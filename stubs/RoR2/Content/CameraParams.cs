@@ -10,7 +10,6 @@ namespace RoR2
         public float wallCushion;
         public float pivotVerticalOffset;
         public Vector3 idealLocalCameraPos;
-        public float fov;
     }
 
     public class CharacterCameraParams : ScriptableObject

@@ -15,7 +15,6 @@ namespace RoR2
             public Material defaultMaterial;
             public ShadowCastingMode defaultShadowCastingMode;
             public bool ignoreOverlays;
-            public bool hideOnDeath;
         }
 
         public CharacterBody body;
@@ -26,7 +25,5 @@ namespace RoR2
 
         // Overlay materials currently on the model (TemporaryOverlayInstance adds and removes them).
         public List<Material> activeOverlays { get; } = new List<Material>();
-
-        public int activeOverlayCount => activeOverlays.Count;
     }
 }

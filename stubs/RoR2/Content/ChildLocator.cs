@@ -14,8 +14,6 @@ public class ChildLocator : MonoBehaviour
     [SerializeField]
     private NameTransformPair[] transformPairs = Array.Empty<NameTransformPair>();
 
-    public int Count => transformPairs?.Length ?? 0;
-
     public int FindChildIndex(string childName)
     {
         for (int i = 0; transformPairs != null && i < transformPairs.Length; i++)
@@ -36,11 +34,5 @@ public class ChildLocator : MonoBehaviour
     public Transform FindChild(string childName)
     {
         return FindChild(FindChildIndex(childName));
-    }
-
-    public GameObject FindChildGameObject(string childName)
-    {
-        Transform child = FindChild(childName);
-        return child ? child.gameObject : null;
     }
 }

@@ -10,59 +10,24 @@ namespace RoR2
         public float amplitude;
         public float frequency;
         public float cycleOffset;
-
-        public float Evaluate(float t)
-        {
-            return Mathf.Sin(2f * Mathf.PI * (frequency * t + cycleOffset)) * amplitude;
-        }
     }
 
     public class EffectComponent : MonoBehaviour
     {
-        public bool applyScale;
-        public string soundName;
-        public bool positionAtReferencedTransform;
-        public bool parentToReferencedTransform;
     }
 
     public class VFXAttributes : MonoBehaviour
     {
-        public enum VFXPriority
-        {
-            Low,
-            Medium,
-            Always
-        }
-
-        public enum VFXIntensity
-        {
-            Low,
-            Medium,
-            High
-        }
-
-        public VFXPriority vfxPriority;
-        public VFXIntensity vfxIntensity;
     }
 
     // A camera shake source; nothing shakes, it only lives for its duration.
     public class ShakeEmitter : MonoBehaviour
     {
-        public Wave wave;
-        public float duration = 1f;
-        public float radius = 10f;
-        public bool scaleShakeRadiusWithLocalScale;
-        public bool shakeOnStart = true;
-
         public static ShakeEmitter CreateSimpleShakeEmitter(Vector3 position, Wave wave, float duration, float radius, bool scaleShakeRadiusWithLocalScale)
         {
             var go = new GameObject("ShakeEmitter");
             go.transform.position = position;
             ShakeEmitter emitter = go.AddComponent<ShakeEmitter>();
-            emitter.wave = wave;
-            emitter.duration = duration;
-            emitter.radius = radius;
-            emitter.scaleShakeRadiusWithLocalScale = scaleShakeRadiusWithLocalScale;
             UnityEngine.Object.Destroy(go, duration);
             return emitter;
         }

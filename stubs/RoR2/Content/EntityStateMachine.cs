@@ -36,12 +36,6 @@ namespace RoR2
             return _nextState != null;
         }
 
-        public bool IsInMainState()
-        {
-            Type main = mainStateType.stateType;
-            return state != null && main != null && state.GetType() == main;
-        }
-
         // The pending (else current) state's minimum priority is at most the given one.
         public bool CanInterruptState(InterruptPriority interruptPriority)
         {

@@ -6,7 +6,6 @@ namespace RoR2
     // On CrocoBody; the mod removes every MonoBehaviour whose type name contains "Croco".
     public class CrocoDamageTypeController : MonoBehaviour
     {
-        public GenericSkill passiveSkillSlot;
     }
 
     // On the game's effect prefabs: plays its sound when the effect starts (the mod strips "Sound" components).

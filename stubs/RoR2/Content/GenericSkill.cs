@@ -7,9 +7,6 @@ namespace RoR2
 {
     public class GenericSkill : MonoBehaviour
     {
-        // Name of the slot (not of the skill), as the game's inspector field.
-        public string skillName;
-
         [SerializeField]
         private SkillFamily _skillFamily;
 
@@ -41,14 +38,6 @@ namespace RoR2
 
         public float finalRechargeInterval => skillDef ? Mathf.Max(0f, skillDef.baseRechargeInterval) : 0f;
 
-        public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
-
-        public string skillNameToken => skillDef ? skillDef.skillNameToken : "";
-
-        public string skillDescriptionToken => skillDef ? skillDef.skillDescriptionToken : "";
-
-        public Sprite icon => skillDef ? skillDef.icon : null;
-
         public CharacterBody characterBody => GetComponent<CharacterBody>();
 
         // The machine the skill's state runs on.
@@ -59,16 +48,6 @@ namespace RoR2
                 SkillDef def = skillDef;
                 return def ? EntityStateMachine.FindByCustomName(gameObject, def.activationStateMachineName) : null;
             }
-        }
-
-        // The variant the loadout picks (index into the family's variants).
-        public void SetVariant(int variantIndex)
-        {
-            if (!_skillFamily || _skillFamily.variants == null || variantIndex < 0 || variantIndex >= _skillFamily.variants.Length)
-            {
-                throw new System.ArgumentOutOfRangeException(nameof(variantIndex), $"{name}: no skill variant {variantIndex}");
-            }
-            SetBaseSkill(_skillFamily.variants[variantIndex].skillDef);
         }
 
         public void SetBaseSkill(SkillDef newSkillDef)

@@ -17,11 +17,6 @@ namespace RoR2
             return _strings.TryGetValue(token, out string text) ? text : token;
         }
 
-        public static bool IsTokenInvalid(string token)
-        {
-            return token == null || !_strings.ContainsKey(token);
-        }
-
         // Stand-in only: what LanguageAPI.Add stores.
         internal static void SetString(string token, string text)
         {

@@ -8,8 +8,6 @@ namespace RoR2
     {
         public SkinDef[] skins = Array.Empty<SkinDef>();
 
-        public int currentSkinIndex { get; private set; } = -1;
-
         public void ApplySkin(int skinIndex)
         {
             if (skins == null || skinIndex < 0 || skinIndex >= skins.Length)
@@ -17,7 +15,6 @@ namespace RoR2
                 return;
             }
             skins[skinIndex].Apply(gameObject);
-            currentSkinIndex = skinIndex;
         }
     }
 }

@@ -23,17 +23,5 @@ namespace RoR2.Skills
                 return variants != null && defaultVariantIndex < variants.Length ? variants[defaultVariantIndex].skillDef : null;
             }
         }
-
-        public int GetVariantIndex(SkillDef skillDef)
-        {
-            for (int i = 0; variants != null && i < variants.Length; i++)
-            {
-                if (variants[i].skillDef == skillDef)
-                {
-                    return i;
-                }
-            }
-            return -1;
-        }
     }
 }

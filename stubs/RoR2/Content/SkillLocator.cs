@@ -54,22 +54,5 @@ namespace RoR2
             }
             return SkillSlot.None;
         }
-
-        public GenericSkill GetSkill(SkillSlot skillSlot)
-        {
-            switch (skillSlot)
-            {
-                case SkillSlot.Primary:
-                    return primary;
-                case SkillSlot.Secondary:
-                    return secondary;
-                case SkillSlot.Utility:
-                    return utility;
-                case SkillSlot.Special:
-                    return special;
-                default:
-                    return null;
-            }
-        }
     }
 }

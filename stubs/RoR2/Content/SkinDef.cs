@@ -15,8 +15,6 @@ namespace RoR2
             public bool shouldActivate;
         }
 
-        public CharacterModel.RendererInfo[] rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
-        public GameObjectActivation[] gameObjectActivations = Array.Empty<GameObjectActivation>();
     }
 
     public class SkinDef : ScriptableObject
@@ -39,8 +37,6 @@ namespace RoR2
         }
 
         public string nameToken;
-        public Sprite icon;
-        public GameObject rootObject;
         public SkinDef[] baseSkins = Array.Empty<SkinDef>();
         public GameObjectActivationTemplate[] gameObjectActivationTemplates = Array.Empty<GameObjectActivationTemplate>();
         public RendererInfoTemplate[] rendererInfoTemplates = Array.Empty<RendererInfoTemplate>();

@@ -11,9 +11,7 @@ namespace RoR2
         public string displayNameToken;
         public string descriptionToken;
         public string outroFlavorToken;
-        public string mainEndingEscapeFailureFlavorToken;
         public Color primaryColor;
         public float desiredSortPosition;
-        public bool hidden;
     }
 }

@@ -6,22 +6,13 @@ namespace RoR2
 {
     public class TemporaryOverlayInstance
     {
-        public GameObject gameObject;
         public Material originalMaterial;
         public bool animateShaderAlpha;
         public float duration = 1f;
         public bool destroyComponentOnEnd;
         public bool destroyObjectOnEnd;
-        public bool isDestroyed { get; private set; }
 
         private CharacterModel _targetCharacterModel;
-
-        public TemporaryOverlayInstance(GameObject gameObject)
-        {
-            this.gameObject = gameObject;
-        }
-
-        public CharacterModel targetCharacterModel => _targetCharacterModel;
 
         public void AddToCharacterModel(CharacterModel characterModel)
         {
@@ -49,7 +40,6 @@ namespace RoR2
         public void Destroy()
         {
             RemoveFromCharacterModel();
-            isDestroyed = true;
             TemporaryOverlayManager.Remove(this);
         }
     }
@@ -63,12 +53,9 @@ namespace RoR2
             HostLoop.Resetting += () => _instances.Clear();
         }
 
-        // Overlays not yet destroyed.
-        public static IReadOnlyList<TemporaryOverlayInstance> instances => _instances;
-
         public static TemporaryOverlayInstance AddOverlay(GameObject gameObject)
         {
-            var instance = new TemporaryOverlayInstance(gameObject);
+            var instance = new TemporaryOverlayInstance();
             _instances.Add(instance);
             return instance;
         }

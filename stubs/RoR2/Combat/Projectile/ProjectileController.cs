@@ -15,10 +15,6 @@ namespace RoR2.Projectile
         private readonly HashSet<Collider> _touching = new HashSet<Collider>();
         private Vector3 _lastPosition;
 
-        public ProjectileGhostController ghost { get; private set; }
-
-        public TeamFilter teamFilter => GetComponent<TeamFilter>();
-
         private void Start()
         {
             _lastPosition = transform.position;
@@ -31,7 +27,6 @@ namespace RoR2.Projectile
                     ghostController = ghostObject.AddComponent<ProjectileGhostController>();
                 }
                 ghostController.authorityTransform = transform;
-                ghost = ghostController;
             }
         }
 
@@ -70,7 +65,6 @@ namespace RoR2.Projectile
                 }
                 ProjectileImpactInfo info = new ProjectileImpactInfo
                 {
-                    collider = other,
                     estimatedPointOfImpact = point,
                     estimatedImpactNormal = normal
                 };

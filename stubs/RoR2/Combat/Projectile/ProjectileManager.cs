@@ -9,12 +9,10 @@ namespace RoR2.Projectile
         public Vector3 position;
         public Quaternion rotation;
         public GameObject owner;
-        public GameObject target;
         public float damage;
         public float force;
         public bool crit;
         public DamageColorIndex damageColorIndex;
-        public DamageType? damageTypeOverride;
         public bool useSpeedOverride;
         public float speedOverride;
     }
@@ -52,11 +50,6 @@ namespace RoR2.Projectile
                 damage.damage = info.damage;
                 damage.force = info.force;
                 damage.crit = info.crit;
-                damage.damageColorIndex = info.damageColorIndex;
-                if (info.damageTypeOverride.HasValue)
-                {
-                    damage.damageType = info.damageTypeOverride.Value;
-                }
             }
 
             ProjectileSimple simple = projectile.GetComponent<ProjectileSimple>();

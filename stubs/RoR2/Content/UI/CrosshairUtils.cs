@@ -9,29 +9,17 @@ namespace RoR2.UI
     {
         public enum OverridePriority
         {
-            Sprint,
-            Skill,
-            PrioritySkill
+            Skill
         }
 
         public class OverrideRequest : IDisposable
         {
-            public readonly CharacterBody body;
-            public readonly GameObject prefab;
-            public readonly OverridePriority priority;
-
-            internal OverrideRequest(CharacterBody body, GameObject prefab, OverridePriority priority)
+            internal OverrideRequest()
             {
-                this.body = body;
-                this.prefab = prefab;
-                this.priority = priority;
             }
-
-            public bool disposed { get; private set; }
 
             public void Dispose()
             {
-                disposed = true;
                 _requests.Remove(this);
             }
         }
@@ -48,23 +36,9 @@ namespace RoR2.UI
 
         public static OverrideRequest RequestOverrideForBody(CharacterBody body, GameObject crosshairPrefab, OverridePriority priority)
         {
-            var request = new OverrideRequest(body, crosshairPrefab, priority);
+            var request = new OverrideRequest();
             _requests.Add(request);
             return request;
-        }
-
-        // Stand-in only: the crosshair the body shows now (highest priority, newest first), or null for its own.
-        public static GameObject GetCrosshairOverride(CharacterBody body)
-        {
-            OverrideRequest best = null;
-            foreach (OverrideRequest request in _requests)
-            {
-                if (request.body == body && (best == null || request.priority >= best.priority))
-                {
-                    best = request;
-                }
-            }
-            return best?.prefab;
         }
     }
 }

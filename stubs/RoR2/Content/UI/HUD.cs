@@ -5,7 +5,6 @@ namespace RoR2.UI
 {
     public class HUD : MonoBehaviour
     {
-        public GameObject mainContainer;
         public HealthBar healthBar;
 
         // The body the HUD shows.
@@ -29,16 +28,7 @@ namespace RoR2.UI
             cluster.transform.SetParent(container.transform, false);
             var bar = new GameObject("HealthBar", typeof(RectTransform));
             bar.transform.SetParent(cluster.transform, false);
-            self.mainContainer = container;
             self.healthBar = bar.AddComponent<HealthBar>();
-        }
-
-        private void Update()
-        {
-            if (healthBar)
-            {
-                healthBar.source = targetBodyObject ? targetBodyObject.GetComponent<HealthComponent>() : null;
-            }
         }
     }
 }

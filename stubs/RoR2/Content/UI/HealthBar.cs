@@ -5,8 +5,5 @@ namespace RoR2.UI
 {
     public class HealthBar : MonoBehaviour
     {
-        public HealthComponent source;
-
-        public float fillFraction => source && source.fullHealth > 0f ? Mathf.Clamp01(source.health / source.fullHealth) : 0f;
     }
 }
