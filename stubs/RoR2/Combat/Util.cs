@@ -1,4 +1,4 @@
-// Stand-in for RoR2's Util: sounds go to HostLoop.Sounds, network objects come from NetworkServer, plus safe look rotations and rolls.
+// Stand-in for RoR2's Util: sounds go to HostLoop.Sounds, network objects come from NetworkServer, plus a safe look rotation.
 using UnityEngine;
 using UnityEngine.Networking;
 

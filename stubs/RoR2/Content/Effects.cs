@@ -1,4 +1,4 @@
-// Stand-in for RoR2's effect components (EffectComponent, VFXAttributes, ShakeEmitter, Wave, AntiGravityForce), holding their values.
+// Stand-in for RoR2's effect components (EffectComponent, VFXAttributes, ShakeEmitter, Wave, AntiGravityForce): empty or plain, no effect is shown.
 using System;
 using UnityEngine;
 

@@ -1,4 +1,4 @@
-// Stand-in for RoR2.Projectile's ProjectileDamage and the components the mod strips (impact explosion, single-target impact, steering, target finders), which only hold data here.
+// Stand-in for RoR2.Projectile's ProjectileDamage and the components the mod strips (impact explosion, single-target impact, steering, target finders), which do nothing here.
 using UnityEngine;
 
 namespace RoR2.Projectile
