@@ -137,9 +137,7 @@ namespace UnityEngine.AddressableAssets
             root.AddComponent<ProjectileDirectionalTargetFinder>();
             root.AddComponent<ProjectileSphereTargetFinder>();
             root.AddComponent<ProjectileTargetComponent>();
-            var antiGravity = root.AddComponent<AntiGravityForce>();
-            antiGravity.rb = rigidbody;
-            antiGravity.antiGravityCoefficient = 1f;
+            root.AddComponent<AntiGravityForce>();
             return root;
         }
 

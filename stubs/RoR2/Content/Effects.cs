@@ -33,19 +33,7 @@ namespace RoR2
         }
     }
 
-    // Cancels a share of gravity on the object's Rigidbody.
     public class AntiGravityForce : MonoBehaviour
     {
-        public Rigidbody rb;
-        public float antiGravityCoefficient = 1f;
-
-        private void FixedUpdate()
-        {
-            Rigidbody body = rb ? rb : GetComponent<Rigidbody>();
-            if (body && body.useGravity && !body.isKinematic)
-            {
-                body.velocity -= Physics.gravity * (antiGravityCoefficient * Time.fixedDeltaTime);
-            }
-        }
     }
 }
