@@ -126,10 +126,16 @@ namespace UnityEngine
             }
             else if (!wanted && behaviour._onEnabled)
             {
-                behaviour._onEnabled = false;
-                Enabled.Remove(behaviour);
-                messages.OnDisable?.Invoke(behaviour);
+                Disable(behaviour);
             }
+        }
+
+        // Takes an enabled behaviour off the per-frame list and sends it OnDisable.
+        private static void Disable(MonoBehaviour behaviour)
+        {
+            behaviour._onEnabled = false;
+            Enabled.Remove(behaviour);
+            MessagesOf(behaviour.GetType()).OnDisable?.Invoke(behaviour);
         }
 
         internal static void ScheduleDestroy(Object obj, float delay)
@@ -181,16 +187,13 @@ namespace UnityEngine
             component._dying = true;
             if (component is MonoBehaviour behaviour)
             {
-                var messages = MessagesOf(behaviour.GetType());
                 if (behaviour._onEnabled)
                 {
-                    behaviour._onEnabled = false;
-                    Enabled.Remove(behaviour);
-                    messages.OnDisable?.Invoke(behaviour);
+                    Disable(behaviour);
                 }
                 if (behaviour._awoken)
                 {
-                    messages.OnDestroy?.Invoke(behaviour);
+                    MessagesOf(behaviour.GetType()).OnDestroy?.Invoke(behaviour);
                 }
             }
             component._destroyed = true;
@@ -215,9 +218,7 @@ namespace UnityEngine
                 {
                     if (c is MonoBehaviour behaviour && behaviour._onEnabled)
                     {
-                        behaviour._onEnabled = false;
-                        Enabled.Remove(behaviour);
-                        MessagesOf(behaviour.GetType()).OnDisable?.Invoke(behaviour);
+                        Disable(behaviour);
                     }
                 }
             }
