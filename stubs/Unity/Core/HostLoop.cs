@@ -102,9 +102,9 @@ namespace UnityEngine
         public static IEnumerable<T> Live<T>() where T : Component
         {
             var result = new List<T>();
-            foreach (var go in Lifecycle.Objects.ToArray())
+            foreach (var go in Lifecycle.Objects)
             {
-                if (!go._destroyed && Lifecycle.IsLive(go))
+                if (Lifecycle.IsLive(go))
                 {
                     foreach (var c in go._components)
                     {
