@@ -33,13 +33,13 @@ namespace UnityEngine
             }
         }
 
-        private GameObject(string name, Transform transform, bool bare)
+        private GameObject(string name, Transform transform)
         {
             Init(name, transform);
         }
 
         // A GameObject with only the given transform and no messages: used by the cloner.
-        internal static GameObject CreateBare(string name, Transform transform) => new GameObject(name, transform, true);
+        internal static GameObject CreateBare(string name, Transform transform) => new GameObject(name, transform);
 
         private void Init(string name, Transform transform)
         {
