@@ -64,7 +64,6 @@ namespace UnityEngine
         [SerializeField] private SizeData _sizeOverLifetime = new SizeData();
         [SerializeField] private LimitData _limitVelocityOverLifetime = new LimitData();
         [SerializeField] private NoiseData _noise = new NoiseData();
-        private bool _playing;
 
         public MainModule main => new MainModule(_main);
         public EmissionModule emission => new EmissionModule(_emission);
@@ -76,21 +75,11 @@ namespace UnityEngine
 
         public void Play(bool withChildren = true)
         {
-            foreach (ParticleSystem system in Targets(withChildren))
-            {
-                system._playing = true;
-            }
         }
 
         public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
         {
-            foreach (ParticleSystem system in Targets(withChildren))
-            {
-                system._playing = false;
-            }
         }
-
-        private ParticleSystem[] Targets(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
         [Serializable]
         internal class MainData
