@@ -1,4 +1,4 @@
-// Stand-in for Unity's Texture, Texture2D (with ImageConversion's LoadImage), Sprite, Rect and texture enums (UnityEngine): sizes and pixels held, nothing drawn.
+// Stand-in for Unity's Texture, Texture2D (with ImageConversion's LoadImage), Sprite, Rect and texture enums (UnityEngine): sizes held, nothing drawn.
 using System;
 
 namespace UnityEngine
@@ -30,7 +30,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private static readonly byte[] PngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
-        private Color32[] _pixels;
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
@@ -44,14 +43,13 @@ namespace UnityEngine
             {
                 throw new ArgumentException($"SetPixels32: the array needs {width * height} pixels.");
             }
-            _pixels = (Color32[])colors.Clone();
         }
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
         }
 
-        // Takes the size from a PNG's IHDR chunk (pixels are not decoded: they read as clear); false for anything else.
+        // Takes the size from a PNG's IHDR chunk (pixels are not decoded); false for anything else.
         public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length < 24)
@@ -76,7 +74,6 @@ namespace UnityEngine
             }
             width = w;
             height = h;
-            _pixels = null;
             return true;
         }
 
