@@ -33,11 +33,7 @@ namespace UnityEngine
         public Keyframe[] keys
         {
             get => (Keyframe[])_keys.Clone();
-            set
-            {
-                _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(_keys, (a, b) => a.time.CompareTo(b.time));
-            }
+            set => _keys = Gradient.Sorted(value, k => k.time);
         }
 
         // Two keys with flat tangents: a smooth S from start to end, flat before and after.
@@ -100,7 +96,8 @@ namespace UnityEngine
             this.alphaKeys = alphaKeys;
         }
 
-        private static T[] Sorted<T>(T[] keys, Func<T, float> time)
+        // A copy of the keys (none for null) sorted by time.
+        internal static T[] Sorted<T>(T[] keys, Func<T, float> time)
         {
             var copy = keys == null ? new T[0] : (T[])keys.Clone();
             Array.Sort(copy, (a, b) => time(a).CompareTo(time(b)));
