@@ -47,17 +47,9 @@ namespace RoR2
             Dictionary<HealthComponent, HitPoint> nearest = new Dictionary<HealthComponent, HitPoint>();
             List<HealthComponent> order = new List<HealthComponent>();
             float radiusSqr = radius * radius;
-            foreach (HurtBox hurtBox in HostLoop.Live<HurtBox>())
+            foreach (HurtBox hurtBox in HitGeometry.Targets(attacker, teamIndex, attackerFiltering))
             {
                 HealthComponent target = hurtBox.healthComponent;
-                if (!hurtBox.enabled || !target || !target.alive)
-                {
-                    continue;
-                }
-                if (!HitGeometry.CanHit(target, attacker, teamIndex, attackerFiltering))
-                {
-                    continue;
-                }
                 Vector3 point = hurtBox.ClosestPoint(position);
                 Vector3 offset = point - position;
                 float distanceSqr = offset.sqrMagnitude;

@@ -41,10 +41,9 @@ namespace RoR2
             Vector3 direction = useAngle ? searchDirection.normalized : Vector3.zero;
             float minDot = Mathf.Cos(Mathf.Clamp(maxAngleFilter, 0f, 180f) * Mathf.Deg2Rad);
             float maxDot = Mathf.Cos(Mathf.Clamp(minAngleFilter, 0f, 180f) * Mathf.Deg2Rad);
-            foreach (HurtBox hurtBox in HostLoop.Live<HurtBox>())
+            foreach (HurtBox hurtBox in HitGeometry.LiveHurtBoxes())
             {
-                HealthComponent health = hurtBox.healthComponent;
-                if (!hurtBox.enabled || !hurtBox.isBullseye || !health || !health.alive)
+                if (!hurtBox.isBullseye)
                 {
                     continue;
                 }

@@ -1,5 +1,6 @@
-// Stand-in-only helper for the attacks and projectiles: overlap of convex shapes through alternating closest points.
+// Stand-in-only helper for the attacks and projectiles: overlap of convex shapes through alternating closest points, and the hurtboxes they may hit.
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace RoR2
@@ -60,8 +61,28 @@ namespace RoR2
             return false;
         }
 
-        // The attacker filtering and team rules the attacks share.
-        public static bool CanHit(HealthComponent target, GameObject attacker, TeamIndex attackerTeam, AttackerFiltering filtering)
+        // Enabled scene hurtboxes whose HealthComponent is alive: what the attacks and BullseyeSearch look through.
+        public static List<HurtBox> LiveHurtBoxes()
+        {
+            List<HurtBox> live = new List<HurtBox>();
+            foreach (HurtBox hurtBox in HostLoop.Live<HurtBox>())
+            {
+                HealthComponent health = hurtBox.healthComponent;
+                if (hurtBox.enabled && health && health.alive)
+                {
+                    live.Add(hurtBox);
+                }
+            }
+            return live;
+        }
+
+        // The live hurtboxes an attack may hit, by the attacker filtering and team rules the attacks share.
+        public static List<HurtBox> Targets(GameObject attacker, TeamIndex attackerTeam, AttackerFiltering filtering)
+        {
+            return LiveHurtBoxes().FindAll(hurtBox => CanHit(hurtBox.healthComponent, attacker, attackerTeam, filtering));
+        }
+
+        private static bool CanHit(HealthComponent target, GameObject attacker, TeamIndex attackerTeam, AttackerFiltering filtering)
         {
             bool isSelf = attacker && target.gameObject == attacker;
             if (isSelf)

@@ -37,8 +37,8 @@ namespace RoR2
             {
                 return false;
             }
+            List<HurtBox> targets = HitGeometry.Targets(attacker, teamIndex, attackerFiltering);
             List<HurtBox> newHits = new List<HurtBox>();
-            List<HealthComponent> newTargets = new List<HealthComponent>();
             foreach (HitBox hitBox in hitBoxGroup.hitBoxes)
             {
                 if (!hitBox || !hitBox.enabled || !hitBox.gameObject.activeInHierarchy)
@@ -49,18 +49,10 @@ namespace RoR2
                 Vector3 centre = t.position;
                 Quaternion rotation = t.rotation;
                 Vector3 half = HitGeometry.Abs(t.lossyScale) * 0.5f;
-                foreach (HurtBox hurtBox in HostLoop.Live<HurtBox>())
+                foreach (HurtBox hurtBox in targets)
                 {
                     HealthComponent target = hurtBox.healthComponent;
-                    if (!hurtBox.enabled || !target || !target.alive)
-                    {
-                        continue;
-                    }
-                    if (_ignoredHealthComponents.Contains(target) || newTargets.Contains(target))
-                    {
-                        continue;
-                    }
-                    if (!HitGeometry.CanHit(target, attacker, teamIndex, attackerFiltering))
+                    if (_ignoredHealthComponents.Contains(target))
                     {
                         continue;
                     }
@@ -71,7 +63,7 @@ namespace RoR2
                         out Vector3 _);
                     if (touches)
                     {
-                        newTargets.Add(target);
+                        _ignoredHealthComponents.Add(target);
                         newHits.Add(hurtBox);
                     }
                 }
@@ -79,10 +71,8 @@ namespace RoR2
 
             foreach (HurtBox hurtBox in newHits)
             {
-                HealthComponent target = hurtBox.healthComponent;
-                _ignoredHealthComponents.Add(target);
                 Vector3 position = hurtBox.transform.position;
-                target.TakeDamage(new DamageInfo
+                hurtBox.healthComponent.TakeDamage(new DamageInfo
                 {
                     attacker = attacker,
                     damage = damage,
