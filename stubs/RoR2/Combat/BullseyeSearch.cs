@@ -37,8 +37,9 @@ namespace RoR2
         public void RefreshCandidates()
         {
             _candidates = new List<Candidate>();
-            bool useAngle = searchDirection.sqrMagnitude > 1e-8f && (minAngleFilter > 0f || maxAngleFilter < 180f);
-            Vector3 direction = useAngle ? searchDirection.normalized : Vector3.zero;
+            bool hasDirection = searchDirection.sqrMagnitude > 1e-8f;
+            bool useAngle = hasDirection && (minAngleFilter > 0f || maxAngleFilter < 180f);
+            Vector3 direction = hasDirection ? searchDirection.normalized : Vector3.zero;
             float minDot = Mathf.Cos(Mathf.Clamp(maxAngleFilter, 0f, 180f) * Mathf.Deg2Rad);
             float maxDot = Mathf.Cos(Mathf.Clamp(minAngleFilter, 0f, 180f) * Mathf.Deg2Rad);
             foreach (HurtBox hurtBox in HitGeometry.LiveHurtBoxes())
@@ -57,8 +58,8 @@ namespace RoR2
                 {
                     continue;
                 }
-                float dot = distanceSqr > 1e-8f && searchDirection.sqrMagnitude > 1e-8f
-                    ? Vector3.Dot(searchDirection.normalized, offset.normalized)
+                float dot = distanceSqr > 1e-8f && hasDirection
+                    ? Vector3.Dot(direction, offset.normalized)
                     : 1f;
                 if (useAngle && (dot < minDot || dot > maxDot))
                 {
