@@ -48,19 +48,6 @@ namespace RoR2
             return new Vector3(Mathf.Abs(v.x), Mathf.Abs(v.y), Mathf.Abs(v.z));
         }
 
-        // Whether t is the given ancestor or under it.
-        public static bool IsUnder(Transform t, Transform ancestor)
-        {
-            for (Transform p = t; p; p = p.parent)
-            {
-                if (p == ancestor)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         // Enabled scene hurtboxes whose HealthComponent is alive: what the attacks and BullseyeSearch look through.
         public static List<HurtBox> LiveHurtBoxes()
         {

@@ -93,11 +93,11 @@ namespace RoR2.Projectile
                 return false;
             }
             Transform t = other.transform;
-            if (HitGeometry.IsUnder(t, transform))
+            if (t.IsChildOf(transform))
             {
                 return false;
             }
-            if (owner && HitGeometry.IsUnder(t, owner.transform))
+            if (owner && t.IsChildOf(owner.transform))
             {
                 return false;
             }
