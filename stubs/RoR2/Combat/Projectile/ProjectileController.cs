@@ -39,6 +39,7 @@ namespace RoR2.Projectile
                 return;
             }
             List<(Collider Other, Vector3 Point, Vector3 Normal)> contacts = new List<(Collider, Vector3, Vector3)>();
+            HashSet<Collider> touchingNow = new HashSet<Collider>();
             foreach (Collider other in HostLoop.Live<Collider>())
             {
                 if (!IsCandidate(other))
@@ -48,15 +49,11 @@ namespace RoR2.Projectile
                 if (Contact(own, other, out Vector3 point, out Vector3 normal))
                 {
                     contacts.Add((other, point, normal));
+                    touchingNow.Add(other);
                 }
             }
             _lastPosition = transform.position;
 
-            HashSet<Collider> touchingNow = new HashSet<Collider>();
-            foreach ((Collider other, Vector3 _, Vector3 _) in contacts)
-            {
-                touchingNow.Add(other);
-            }
             foreach ((Collider other, Vector3 point, Vector3 normal) in contacts)
             {
                 if (_touching.Contains(other))
