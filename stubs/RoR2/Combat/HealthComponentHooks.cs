@@ -9,21 +9,15 @@ namespace On.RoR2
 
         public delegate void hook_TakeDamageProcess(orig_TakeDamageProcess orig, global::RoR2.HealthComponent self, global::RoR2.DamageInfo damageInfo);
 
-        private static hook_TakeDamageProcess _takeDamageProcess;
-
-        public static event hook_TakeDamageProcess TakeDamageProcess
-        {
-            add { _takeDamageProcess += value; }
-            remove { _takeDamageProcess -= value; }
-        }
+        public static event hook_TakeDamageProcess TakeDamageProcess;
 
         // The last handler added runs first; the innermost orig is the real process.
         internal static void RunTakeDamageProcess(global::RoR2.HealthComponent self, global::RoR2.DamageInfo damageInfo, orig_TakeDamageProcess real)
         {
             orig_TakeDamageProcess chain = real;
-            if (_takeDamageProcess != null)
+            if (TakeDamageProcess != null)
             {
-                foreach (Delegate handler in _takeDamageProcess.GetInvocationList())
+                foreach (Delegate handler in TakeDamageProcess.GetInvocationList())
                 {
                     hook_TakeDamageProcess hook = (hook_TakeDamageProcess)handler;
                     orig_TakeDamageProcess next = chain;
