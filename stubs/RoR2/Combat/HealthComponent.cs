@@ -1,6 +1,4 @@
 // Stand-in for RoR2's HealthComponent: damage, barrier and death, without the game's proc chain.
-using System;
-using EntityStates;
 using UnityEngine;
 
 namespace RoR2
@@ -95,12 +93,10 @@ namespace RoR2
             {
                 return;
             }
-            object boxed = death.deathState;
-            Type stateType = boxed != null ? death.deathState.stateType : null;
             EntityStateMachine machine = EntityStateMachine.FindByCustomName(gameObject, "Body");
-            if (stateType != null && machine)
+            if (machine)
             {
-                machine.SetNextState((EntityState)Activator.CreateInstance(stateType));
+                machine.SetNextState(EntityStateCatalog.InstantiateState(death.deathState));
             }
         }
     }
