@@ -28,16 +28,11 @@ namespace EntityStates
 
         protected ModelLocator modelLocator => Get<ModelLocator>();
 
-        // The body's effective authority; without a body, the object's NetworkIdentity (true when it has none).
+        // The object's effective authority (as CharacterBody.hasEffectiveAuthority): its NetworkIdentity's, true when it has none.
         protected bool isAuthority
         {
             get
             {
-                CharacterBody body = characterBody;
-                if (body)
-                {
-                    return body.hasEffectiveAuthority;
-                }
                 NetworkIdentity identity = Get<NetworkIdentity>();
                 return !identity || identity.hasAuthority;
             }
@@ -106,7 +101,7 @@ namespace EntityStates
 
         protected TeamIndex GetTeam()
         {
-            return gameObject ? TeamComponent.GetObjectTeam(gameObject) : TeamIndex.None;
+            return TeamComponent.GetObjectTeam(gameObject);
         }
 
         private T Get<T>() where T : Component
