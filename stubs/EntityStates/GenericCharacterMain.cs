@@ -6,16 +6,6 @@ namespace EntityStates
 {
     public class GenericCharacterMain : BaseState
     {
-        public override void OnEnter()
-        {
-            base.OnEnter();
-        }
-
-        public override void Update()
-        {
-            base.Update();
-        }
-
         // Only the authority acts on its input.
         public override void FixedUpdate()
         {
