@@ -67,7 +67,7 @@ namespace RoR2
             UpdateGround();
         }
 
-        // Raycast down from the capsule centre on the world layer: feet at or below the hit (and not rising) snap onto it.
+        // Raycast down from the capsule centre on the world layer, reaching GroundEpsilon below the feet: a hit (when not rising) snaps the feet onto it.
         private void UpdateGround()
         {
             KinematicCharacterMotor motor = Motor;
@@ -85,11 +85,6 @@ namespace RoR2
             }
             Vector3 centre = transform.position + Vector3.up * yOffset;
             if (!Physics.Raycast(centre, Vector3.down, out RaycastHit hit, halfHeight + GroundEpsilon, (int)LayerIndex.world.mask))
-            {
-                return;
-            }
-            float feet = centre.y - halfHeight;
-            if (feet > hit.point.y + GroundEpsilon)
             {
                 return;
             }
