@@ -1,5 +1,4 @@
 // Stand-in for RoR2's TemporaryOverlayManager and TemporaryOverlayInstance: an overlay material put on a CharacterModel.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace RoR2
@@ -40,29 +39,14 @@ namespace RoR2
         public void Destroy()
         {
             RemoveFromCharacterModel();
-            TemporaryOverlayManager.Remove(this);
         }
     }
 
     public static class TemporaryOverlayManager
     {
-        private static readonly List<TemporaryOverlayInstance> _instances = new List<TemporaryOverlayInstance>();
-
-        static TemporaryOverlayManager()
-        {
-            HostLoop.Resetting += () => _instances.Clear();
-        }
-
         public static TemporaryOverlayInstance AddOverlay(GameObject gameObject)
         {
-            var instance = new TemporaryOverlayInstance();
-            _instances.Add(instance);
-            return instance;
-        }
-
-        internal static void Remove(TemporaryOverlayInstance instance)
-        {
-            _instances.Remove(instance);
+            return new TemporaryOverlayInstance();
         }
     }
 }
