@@ -74,7 +74,7 @@ namespace RoR2
 
             private static void Create()
             {
-                if ((object)_armorBoost != null)
+                if (created)
                 {
                     return;
                 }
