@@ -21,11 +21,10 @@ namespace R2API
         // Indexed at once by BuffCatalog.
         public static bool AddBuffDef(BuffDef buffDef)
         {
-            if (!buffDef || BuffDefs.Contains(buffDef))
+            if (!AddOnce(BuffDefs, buffDef))
             {
                 return false;
             }
-            BuffDefs.Add(buffDef);
             BuffCatalog.Register(buffDef);
             return true;
         }
@@ -33,11 +32,10 @@ namespace R2API
         // Indexed at the next BodyCatalog Init.
         public static bool AddBody(GameObject bodyPrefab)
         {
-            if (!bodyPrefab || !bodyPrefab.GetComponent<CharacterBody>() || Bodies.Contains(bodyPrefab))
+            if (!bodyPrefab || !bodyPrefab.GetComponent<CharacterBody>() || !AddOnce(Bodies, bodyPrefab))
             {
                 return false;
             }
-            Bodies.Add(bodyPrefab);
             BodyCatalog.AddBodyPrefab(bodyPrefab);
             return true;
         }
@@ -54,41 +52,32 @@ namespace R2API
 
         public static bool AddSkillDef(SkillDef skillDef)
         {
-            if (!skillDef || SkillDefs.Contains(skillDef))
-            {
-                return false;
-            }
-            SkillDefs.Add(skillDef);
-            return true;
+            return AddOnce(SkillDefs, skillDef);
         }
 
         public static bool AddSkillFamily(SkillFamily skillFamily)
         {
-            if (!skillFamily || SkillFamilies.Contains(skillFamily))
-            {
-                return false;
-            }
-            SkillFamilies.Add(skillFamily);
-            return true;
+            return AddOnce(SkillFamilies, skillFamily);
         }
 
         public static bool AddSurvivorDef(SurvivorDef survivorDef)
         {
-            if (!survivorDef || SurvivorDefs.Contains(survivorDef))
-            {
-                return false;
-            }
-            SurvivorDefs.Add(survivorDef);
-            return true;
+            return AddOnce(SurvivorDefs, survivorDef);
         }
 
         public static bool AddProjectile(GameObject projectilePrefab)
         {
-            if (!projectilePrefab || Projectiles.Contains(projectilePrefab))
+            return AddOnce(Projectiles, projectilePrefab);
+        }
+
+        // Adds a live object not in the list yet; false for null, destroyed or already added.
+        private static bool AddOnce<T>(List<T> added, T item) where T : Object
+        {
+            if (!item || added.Contains(item))
             {
                 return false;
             }
-            Projectiles.Add(projectilePrefab);
+            added.Add(item);
             return true;
         }
     }
