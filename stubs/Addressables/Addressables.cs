@@ -43,9 +43,7 @@ namespace UnityEngine.AddressableAssets
             switch (extension)
             {
                 case ".mat":
-                    var material = new Material(Shader.Find(StandardShaderName));
-                    material.name = fileName;
-                    return material;
+                    return GamePrefabs.StandardMaterial(fileName);
                 case ".shader":
                     return Shader.Find(key);
                 case ".prefab":

@@ -183,7 +183,8 @@ namespace UnityEngine.AddressableAssets
             }
         }
 
-        private static Material StandardMaterial(string name)
+        // A material on the game's standard shader (also what Addressables gives for a .mat key).
+        internal static Material StandardMaterial(string name)
         {
             return new Material(Shader.Find(Addressables.StandardShaderName)) { name = name };
         }
