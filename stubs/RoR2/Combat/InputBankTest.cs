@@ -27,7 +27,6 @@ namespace RoR2
         public ButtonState sprint;
 
         private Vector3 _aimDirection = Vector3.forward;
-        private Vector3 _moveVector;
 
         // The body's core position (the object's position when it has no body).
         public Vector3 aimOrigin
@@ -45,11 +44,7 @@ namespace RoR2
             set => _aimDirection = value.sqrMagnitude > 1e-8f ? value.normalized : Vector3.forward;
         }
 
-        public Vector3 moveVector
-        {
-            get => _moveVector;
-            set => _moveVector = value;
-        }
+        public Vector3 moveVector { get; set; }
 
         // End of frame: this frame's presses are no longer fresh.
         private void LateUpdate()
