@@ -67,7 +67,8 @@ namespace RoR2
             UpdateGround();
         }
 
-        // Raycast down from the capsule centre on the world layer, reaching GroundEpsilon below the feet: a hit (when not rising) snaps the feet onto it.
+        // Raycast down from the capsule centre on the world layer, reaching GroundEpsilon below the feet: a hit (when not rising
+        // or forced off the ground) snaps the feet onto it. Forced off the ground, the feet still never sink below it.
         private void UpdateGround()
         {
             KinematicCharacterMotor motor = Motor;
@@ -75,21 +76,23 @@ namespace RoR2
             float yOffset = motor ? motor.CapsuleYOffset : 0f;
             bool wasGrounded = isGrounded;
             isGrounded = false;
-            if (motor && motor.MustUnground())
-            {
-                return;
-            }
-            if (velocity.y > 0f)
-            {
-                return;
-            }
             Vector3 centre = transform.position + Vector3.up * yOffset;
             if (!Physics.Raycast(centre, Vector3.down, out RaycastHit hit, halfHeight + GroundEpsilon, (int)LayerIndex.world.mask))
             {
                 return;
             }
             Vector3 position = transform.position;
-            position.y = hit.point.y + halfHeight - yOffset;
+            float standingY = hit.point.y + halfHeight - yOffset;
+            if (velocity.y > 0f || (motor && motor.MustUnground()))
+            {
+                if (position.y < standingY)
+                {
+                    transform.position = new Vector3(position.x, standingY, position.z);
+                    velocity.y = Mathf.Max(0f, velocity.y);
+                }
+                return;
+            }
+            position.y = standingY;
             transform.position = position;
             velocity.y = 0f;
             isGrounded = true;
