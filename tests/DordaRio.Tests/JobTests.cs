@@ -312,10 +312,33 @@ namespace DordaRio.Tests
             session.Press(Primary, 0.1f);
             session.RunFor(0.02f);
             var bar = session.Hud.transform.GetComponentsInChildren<RectTransform>(true).Single(t => t.name == "ElronixRageBar").gameObject;
+            var fill = bar.transform.Find("Fill").GetComponent<Image>();
+            var tick = (RectTransform)bar.transform.Find("BerserkTick");
             Assert.True(bar.activeSelf);
-            Assert.Equal(5f / 30f, bar.transform.Find("Fill").GetComponent<Image>().fillAmount, 3);
-            Assert.False(bar.transform.Find("BerserkTick").gameObject.activeSelf);
+            Assert.Equal(5f / 30f, fill.fillAmount, 3);
+            Assert.False(tick.gameObject.activeSelf);
             Assert.Equal("RAGE 5/30 (+15% AS)  |  AOE 1.00x", session.Status().Split("hud=\"")[1].TrimEnd('"'));
+            var calm = fill.color;
+
+            // +100% attack speed raises the cap to 45, so the berserk tick shows at 30/45.
+            RecalculateStatsAPI.StatHookEventHandler bonus = (body, args) => args.attackSpeedMultAdd += 1f;
+            RecalculateStatsAPI.GetStatCoefficients += bonus;
+            try
+            {
+                session.Body.RecalculateStats();
+                var rage = session.Player.GetComponent<ElronixRageController>();
+                rage.AddRageServer(30f);
+                session.RunFor(0.02f);
+                Assert.NotEqual(calm, fill.color);
+                Assert.Equal(35f / 45f, fill.fillAmount, 3);
+                Assert.True(tick.gameObject.activeSelf);
+                Assert.Equal(30f / 45f, tick.anchorMin.x, 3);
+                Assert.StartsWith("BERSERK +15% AS (35/45)", session.Status().Split("hud=\"")[1]);
+            }
+            finally
+            {
+                RecalculateStatsAPI.GetStatCoefficients -= bonus;
+            }
 
             session.Hud.targetBodyObject = session.Enemies[0].gameObject;
             session.RunFor(0.02f);
