@@ -204,8 +204,10 @@ namespace DordaRio.Tests
 
             Assert.Equal(60f, DamageTo(near).Single(), 3);
             Assert.Empty(DamageTo(far));
+            // Weak for 8 s from the roar, which the press has already played out.
+            session.RunFor(6.5f);
             Assert.True(near.HasBuff(RoR2Content.Buffs.Weak));
-            session.RunFor(8f);
+            session.RunFor(2f);
             Assert.False(near.HasBuff(RoR2Content.Buffs.Weak));
 
             var alone = Started();
