@@ -28,15 +28,7 @@ namespace EntityStates
 
         protected ModelLocator modelLocator => Get<ModelLocator>();
 
-        // The object's effective authority (as CharacterBody.hasEffectiveAuthority): its NetworkIdentity's, true when it has none.
-        protected bool isAuthority
-        {
-            get
-            {
-                NetworkIdentity identity = Get<NetworkIdentity>();
-                return !identity || identity.hasAuthority;
-            }
-        }
+        protected bool isAuthority => Util.HasEffectiveAuthority(gameObject);
 
         public virtual void OnEnter()
         {

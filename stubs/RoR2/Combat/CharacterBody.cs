@@ -86,15 +86,7 @@ namespace RoR2
         public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
         public ModelLocator modelLocator => GetComponent<ModelLocator>();
 
-        // NetworkIdentity.hasAuthority of the object; true when it has none.
-        public bool hasEffectiveAuthority
-        {
-            get
-            {
-                NetworkIdentity identity = GetComponent<NetworkIdentity>();
-                return !identity || identity.hasAuthority;
-            }
-        }
+        public bool hasEffectiveAuthority => Util.HasEffectiveAuthority(gameObject);
 
         public Vector3 corePosition => transform.position;
 

@@ -1,4 +1,4 @@
-// Stand-in for RoR2's Util: sounds go to HostLoop.Sounds, network objects come from NetworkServer, plus a safe look rotation.
+// Stand-in for RoR2's Util: sounds go to HostLoop.Sounds, network objects and authority come from UNet, plus a safe look rotation.
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -15,6 +15,13 @@ namespace RoR2
             }
             HostLoop.Sounds.Add((soundString, gameObject));
             return (uint)HostLoop.Sounds.Count;
+        }
+
+        // The object's effective authority: its NetworkIdentity's, true when it has none.
+        public static bool HasEffectiveAuthority(GameObject gameObject)
+        {
+            NetworkIdentity identity = gameObject ? gameObject.GetComponent<NetworkIdentity>() : null;
+            return !identity || identity.hasAuthority;
         }
 
         public static GameObject FindNetworkObject(NetworkInstanceId networkInstanceId)
