@@ -209,6 +209,9 @@ namespace DordaRio.Example
             group.hurtBoxes = new[] { hurtBox };
             group.mainHurtBox = hurtBox;
             hurtBox.hurtBoxGroup = group;
+            // Every body is networked, as the game's server spawns them.
+            go.AddComponent<NetworkIdentity>();
+            NetworkServer.Spawn(go);
             _seenRoots.Add(go);
             Enemies.Add(body);
             return body;

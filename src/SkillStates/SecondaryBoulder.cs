@@ -1,4 +1,5 @@
 using EntityStates;
+using R2API.Networking;
 using R2API.Networking.Interfaces;
 using RoR2;
 using RoR2.Projectile;
@@ -345,9 +346,9 @@ namespace DordaRio.SkillStates
                         attackerFiltering = AttackerFiltering.NeverHitSelf
                     };
                     var res = roarBlast.Fire();
-                    // Weak is applied only where the server is active. Hit points with no body are
-                    // skipped.
-                    if (NetworkServer.active && res.hitPoints != null)
+                    // Weak is applied by the server; a client's ApplyBuff asks the server for it.
+                    // Hit points with no body are skipped.
+                    if (res.hitPoints != null)
                     {
                         // Each hit point adds an 8 s Weak buff to its body.
                         foreach (var hit in res.hitPoints)
@@ -356,7 +357,7 @@ namespace DordaRio.SkillStates
                                 ? hit.hurtBox.healthComponent.body
                                 : null;
                             if (body)
-                                body.AddTimedBuff(RoR2.RoR2Content.Buffs.Weak, 8f);
+                                body.ApplyBuff(RoR2.RoR2Content.Buffs.Weak.buffIndex, 1, 8f);
                         }
                     }
                     // The barrier credit only happens when the blast hits something.

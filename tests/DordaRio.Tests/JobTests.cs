@@ -10,6 +10,7 @@ using R2API;
 using RoR2;
 using RoR2.UI;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
@@ -214,6 +215,15 @@ namespace DordaRio.Tests
             alone.Run("variant secondary 1");
             alone.Press(Secondary, 0.1f);
             Assert.Equal(10, alone.Player.GetComponent<ElronixRageController>().Rage);
+
+            // A client's roar weakens too: the server applies the Weak it asks for.
+            var client = Started();
+            var target = client.SpawnEnemy(0f, 12f, 2000f);
+            client.Run("variant secondary 1");
+            NetworkServer.active = false;
+            client.Press(Secondary, 0.1f);
+            NetworkServer.active = true;
+            Assert.True(target.HasBuff(RoR2Content.Buffs.Weak));
         }
 
         [Fact]
