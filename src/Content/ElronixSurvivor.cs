@@ -131,7 +131,7 @@ namespace DordaRio.Content
             LanguageAPI.Add("ELRONIX_SPECIAL_DESC", "<style=cIsUtility>Tap</style> for a radial slam + forward earth wave (<style=cIsDamage>1000% damage</style>, 6s CD). <style=cIsUtility>Hold</style> to spin-dash forward twice (<style=cIsDamage>350% damage</style> per spin, building Rage) into a colossal radial Mega Slam + long forward wave (<style=cIsDamage>3000% damage</style>, 9s CD).");
         }
 
-        private sealed class DordaRioelBuildResult
+        private sealed class ModelBuildResult
         {
             public GameObject ModelRoot;
             public SkinnedMeshRenderer MainSkinnedMeshRenderer;
@@ -143,7 +143,7 @@ namespace DordaRio.Content
         /// Builds the same rig for the body and the menu model. forDisplay changes only the scale,
         /// ignoreOverlays and the skipped ribbon and sound components.
         /// </summary>
-        private static DordaRioelBuildResult BuildModelHierarchy(bool forDisplay)
+        private static ModelBuildResult BuildModelHierarchy(bool forDisplay)
         {
             var modelRoot = new GameObject("mdlElronix");
             modelRoot.transform.localScale = Vector3.one * (forDisplay ? DisplayModelScale : ModelScale);
@@ -288,7 +288,7 @@ namespace DordaRio.Content
 
             modelRoot.AddComponent<ElronixAnimator>();
 
-            return new DordaRioelBuildResult
+            return new ModelBuildResult
             {
                 ModelRoot = modelRoot,
                 MainSkinnedMeshRenderer = main,
