@@ -7,8 +7,8 @@ namespace DordaRio.SkillStates
 {
     public sealed class ElronixMain : EntityStates.GenericCharacterMain
     {
-        private Components.ElronixAnimator _zAnim;
-        private Components.ElronixSoundPlayer _zSound;
+        private Components.ElronixAnimator _anim;
+        private Components.ElronixSoundPlayer _sound;
         private Components.ElronixRageController _rage;
         private float _stepTimer;
         private int _lastJumpCount;
@@ -20,15 +20,15 @@ namespace DordaRio.SkillStates
             var modelTransform = GetModelTransform();
             if (modelTransform)
             {
-                _zAnim = modelTransform.GetComponent<Components.ElronixAnimator>();
-                _zSound = modelTransform.GetComponent<Components.ElronixSoundPlayer>();
+                _anim = modelTransform.GetComponent<Components.ElronixAnimator>();
+                _sound = modelTransform.GetComponent<Components.ElronixSoundPlayer>();
             }
         }
 
         public override void Update()
         {
             base.Update();
-            if (!_zAnim || !characterBody) return;
+            if (!_anim || !characterBody) return;
 
             bool grounded = !characterMotor || characterMotor.isGrounded;
             int jumps = characterMotor ? characterMotor.jumpCount : 0;
@@ -36,7 +36,7 @@ namespace DordaRio.SkillStates
             // lets the first jump after landing count.
             if (!grounded && jumps > _lastJumpCount)
             {
-                _zAnim.TriggerJumpRoll();
+                _anim.TriggerJumpRoll();
                 // A jump ends the glide and restores air control.
                 if (_rage != null && _rage.IsPostDashGliding)
                 {
@@ -51,7 +51,7 @@ namespace DordaRio.SkillStates
                 : 0f;
             // Relative to base move speed, floored at 1 to avoid dividing by zero; 14 / 7 gives 2.
             float locomotionSpeed = speed / Mathf.Max(1f, characterBody.baseMoveSpeed);
-            _zAnim.SetLocomotion(grounded, locomotionSpeed);
+            _anim.SetLocomotion(grounded, locomotionSpeed);
 
             if (grounded && speed > 1.5f)
             {
@@ -60,7 +60,7 @@ namespace DordaRio.SkillStates
                 if (_stepTimer <= 0f)
                 {
                     _stepTimer = 0.48f;
-                    _zSound?.PlayRandom(new[] { "step_1", "step_2" }, 0.48f, 24f, pitchMin: 0.94f, pitchMax: 1.06f);
+                    _sound?.PlayRandom(new[] { "step_1", "step_2" }, 0.48f, 24f, pitchMin: 0.94f, pitchMax: 1.06f);
                 }
             }
         }

@@ -34,8 +34,8 @@ namespace DordaRio.SkillStates
         private Vector3 _flatAimDir;
         private HurtBox _lungeTarget;
         private OverlapAttack _attack;
-        private ElronixAnimator _zAnim;
-        private ElronixSoundPlayer _zSound;
+        private ElronixAnimator _anim;
+        private ElronixSoundPlayer _sound;
         private ElronixRageController _rage;
 
         // Restore the hitbox local-scale mutation in OnExit.
@@ -92,17 +92,17 @@ namespace DordaRio.SkillStates
             var modelT = GetModelTransform();
             if (modelT)
             {
-                _zAnim  = modelT.GetComponent<ElronixAnimator>();
-                _zSound = modelT.GetComponent<ElronixSoundPlayer>();
+                _anim  = modelT.GetComponent<ElronixAnimator>();
+                _sound = modelT.GetComponent<ElronixSoundPlayer>();
                 string clip;
                 switch (StepIndex) { case 0: clip = "cleave_left"; break; case 1: clip = "cleave_right"; break; default: clip = "cleave_finisher"; break; }
                 // Normalise clip playback so the animation completes exactly at _animDuration.
                 float rate = ElronixAssetPack.PoseClips[clip].Duration / _animDuration;
-                SyncElronixAnimMsg.PlaySynced(characterBody, _zAnim, clip, 0.08f, rate);
+                SyncElronixAnimMsg.PlaySynced(characterBody, _anim, clip, 0.08f, rate);
 
-                _zAnim?.SetPillarTrail(true, aoe);
+                _anim?.SetPillarTrail(true, aoe);
 
-                _zSound?.PlayRandom(new[] { "swing_1", "swing_2", "swing_3" },
+                _sound?.PlayRandom(new[] { "swing_1", "swing_2", "swing_3" },
                     volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
             }
 
@@ -211,7 +211,7 @@ namespace DordaRio.SkillStates
                 {
                     // Finisher smash at the thrust point; scales with the AoE multiplier.
                     ElronixVFX.SpawnFinisherSmash(transform.position + _flatAimDir * 4.4f, _flatAimDir, 5.5f * aoe, aoe);
-                    _zSound?.Play("finisher_slam", volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                    _sound?.Play("finisher_slam", volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
                 }
 
                 if (isAuthority)
@@ -219,7 +219,7 @@ namespace DordaRio.SkillStates
                     var hits = new List<HurtBox>();
                     if (_attack.Fire(hits) && hits.Count > 0)
                     {
-                        _zSound?.PlayRandom(new[] { "impact_1", "impact_2", "impact_3" },
+                        _sound?.PlayRandom(new[] { "impact_1", "impact_2", "impact_3" },
                             volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
                         ElronixVFX.SpawnImpactBurst(hits[0].transform.position, 2.2f * aoe);
                         _rage?.NotifyLandedAttackAuthority(5f);
@@ -236,7 +236,7 @@ namespace DordaRio.SkillStates
 
         public override void OnExit()
         {
-            _zAnim?.SetPillarTrail(false);
+            _anim?.SetPillarTrail(false);
             if (_hitBoxT) _hitBoxT.localScale = _baseHitScale;
             base.OnExit();
         }

@@ -26,10 +26,10 @@ namespace DordaRio.SkillStates
 
         // Charge-phase animator — also used in OnExit to ensure
         // the character returns to locomotion when interrupted mid-wind-up.
-        private ElronixAnimator _zAnim;
+        private ElronixAnimator _anim;
 
         // Sound player stored so the charge phase can play its SFX cues.
-        private ElronixSoundPlayer _zSound;
+        private ElronixSoundPlayer _sound;
 
         private ElronixRageController _rage;
         private DordaRio.Content.ElronixBoulderHandCharge _handCharge;
@@ -58,19 +58,19 @@ namespace DordaRio.SkillStates
             var modelT = GetModelTransform();
             if (modelT)
             {
-                _zAnim = modelT.GetComponent<ElronixAnimator>();
-                _zSound = modelT.GetComponent<ElronixSoundPlayer>();
+                _anim = modelT.GetComponent<ElronixAnimator>();
+                _sound = modelT.GetComponent<ElronixSoundPlayer>();
 
                 // Play the baked charge clip. Rate-scale to the charge duration
                 // so the clip's wind-up completes exactly when the player is max-charged.
                 float chargeClip = ElronixAssetPack.PoseClips["boulder_charge"].Duration;
-                SyncElronixAnimMsg.PlaySynced(characterBody, _zAnim, "boulder_charge", transition: 0.08f,
+                SyncElronixAnimMsg.PlaySynced(characterBody, _anim, "boulder_charge", transition: 0.08f,
                     playbackRate: chargeClip / Mathf.Max(0.15f, _maxChargeDuration));
 
                 // Wind-up grunt — fires once at charge start so the player
                 // hears that the move started. Max-charge cue fires
                 // in FixedUpdate when _charge first reaches 1.0.
-                _zSound?.Play("grunt_1", volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
+                _sound?.Play("grunt_1", volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
             }
 
             // Override the crosshair with the boulder-charge reticle while charging.
@@ -110,7 +110,7 @@ namespace DordaRio.SkillStates
             if (!_playedMaxCue && _charge >= 1f)
             {
                 _playedMaxCue = true;
-                _zSound?.Play("grunt_2", volume: 0.85f, maxDistance: 26f,
+                _sound?.Play("grunt_2", volume: 0.85f, maxDistance: 26f,
                               pitchMin: 0.94f, pitchMax: 1.06f);
             }
 
@@ -146,7 +146,7 @@ namespace DordaRio.SkillStates
             // by stun or another ability), return to locomotion so Elronix doesn't freeze
             // in the wind-up pose indefinitely.
             if (!_transitionedToThrow)
-                _zAnim?.EndActionToLocomotion();
+                _anim?.EndActionToLocomotion();
             base.OnExit();
         }
 
@@ -165,7 +165,7 @@ namespace DordaRio.SkillStates
         private float _duration;
         private float _fireTime;
         private bool  _hasFired;
-        private ElronixSoundPlayer _zSound;
+        private ElronixSoundPlayer _sound;
 
         public override void OnEnter()
         {
@@ -183,7 +183,7 @@ namespace DordaRio.SkillStates
             if (throwModelT)
             {
                 var anim = throwModelT.GetComponent<ElronixAnimator>();
-                _zSound = throwModelT.GetComponent<ElronixSoundPlayer>();
+                _sound = throwModelT.GetComponent<ElronixSoundPlayer>();
 
                 // Baked throw clip, scaled to the throw duration.
                 float throwClip = ElronixAssetPack.PoseClips["boulder_throw"].Duration;
@@ -192,7 +192,7 @@ namespace DordaRio.SkillStates
 
                 // Throw whoosh — only played at commit time, so even short
                 // taps cue a swing.
-                _zSound?.PlayRandom(new[] { "throw_1", "throw_2" },
+                _sound?.PlayRandom(new[] { "throw_1", "throw_2" },
                     volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
             }
         }
@@ -273,7 +273,7 @@ namespace DordaRio.SkillStates
         private float _roarTime;
         private bool  _hasRoared;
         private ElronixRageController _rage;
-        private ElronixSoundPlayer _zSound;
+        private ElronixSoundPlayer _sound;
 
         public override void OnEnter()
         {
@@ -290,7 +290,7 @@ namespace DordaRio.SkillStates
             if (roarModelT)
             {
                 var anim = roarModelT.GetComponent<ElronixAnimator>();
-                _zSound = roarModelT.GetComponent<ElronixSoundPlayer>();
+                _sound = roarModelT.GetComponent<ElronixSoundPlayer>();
 
                 // Play baked roar clip, rate-scaled to the cast duration.
                 float roarClip = ElronixAssetPack.PoseClips["roar"].Duration;
@@ -299,7 +299,7 @@ namespace DordaRio.SkillStates
 
                 // Charge-up grunt at cast start so the player hears the
                 // wind-up before the main roar fires.
-                _zSound?.Play("grunt_2", volume: 0.75f, maxDistance: 32f,
+                _sound?.Play("grunt_2", volume: 0.75f, maxDistance: 32f,
                               pitchMin: 0.94f, pitchMax: 1.06f);
             }
         }
@@ -317,7 +317,7 @@ namespace DordaRio.SkillStates
                 float roarRadius = 14f * aoe;
 
                 // Roar audio and bubble VFX play on every peer.
-                _zSound?.PlayRandom(new[] { "roar_1", "roar_2" },
+                _sound?.PlayRandom(new[] { "roar_1", "roar_2" },
                     volume: 1.0f, maxDistance: 55f, pitchMin: 0.94f, pitchMax: 1.06f);
 
                 ElronixVFX.SpawnRoarBubble(transform.position, roarRadius, aoe);

@@ -32,8 +32,8 @@ public sealed class SpecialSlamState : BaseSkillState
     private Vector3 _aimDir;
     private HurtBox? _lungeTarget;
     private ElronixRageController? _rage;
-    private ElronixSoundPlayer? _zSound;
-    private ElronixAnimator? _zAnim;
+    private ElronixSoundPlayer? _sound;
+    private ElronixAnimator? _anim;
 
     public override void OnEnter()
     {
@@ -73,13 +73,13 @@ public sealed class SpecialSlamState : BaseSkillState
         Transform? modelT = GetModelTransform();
         if (modelT)
         {
-            _zAnim = modelT.GetComponent<ElronixAnimator>();
-            _zSound = modelT.GetComponent<ElronixSoundPlayer>();
+            _anim = modelT.GetComponent<ElronixAnimator>();
+            _sound = modelT.GetComponent<ElronixSoundPlayer>();
             string animState = IsMega ? "mega_slam" : "slam";
             float slamClipDuration = ElronixAssetPack.PoseClips[animState].Duration;
-            SyncElronixAnimMsg.PlaySynced(characterBody, _zAnim, animState, 0.05f, slamClipDuration / _duration);
-            _zAnim?.SetPillarTrail(true, aoeMult);
-            _zSound?.Play(IsMega ? "spin_slam" : "heavy_slam_1", 0.85f, 26f, 0.94f, 1.06f);
+            SyncElronixAnimMsg.PlaySynced(characterBody, _anim, animState, 0.05f, slamClipDuration / _duration);
+            _anim?.SetPillarTrail(true, aoeMult);
+            _sound?.Play(IsMega ? "spin_slam" : "heavy_slam_1", 0.85f, 26f, 0.94f, 1.06f);
         }
     }
 
@@ -161,7 +161,7 @@ public sealed class SpecialSlamState : BaseSkillState
 
             // Wave spawns a short step ahead of the body
             Vector3 waveOrigin = transform.position + _aimDir * (IsMega ? 5.2f : 4.2f);
-            _zSound?.Play(IsMega ? "sunder_1" : "heavy_slam_2", 0.85f, 26f, 0.94f, 1.06f);
+            _sound?.Play(IsMega ? "sunder_1" : "heavy_slam_2", 0.85f, 26f, 0.94f, 1.06f);
 
             System.Action<Vector3, Vector3>? waveFrame = null;
             System.Action? waveDone = null;
@@ -290,7 +290,7 @@ public sealed class SpecialSlamState : BaseSkillState
 
     public override void OnExit()
     {
-        _zAnim?.SetPillarTrail(false, 1f);
+        _anim?.SetPillarTrail(false, 1f);
         base.OnExit();
     }
 

@@ -34,8 +34,8 @@ public sealed class SpecialSpinSlam : BaseSkillState
     private Vector3 _spinDashDir;
     private HurtBox? _spinLungeTarget;
     private ElronixRageController? _rage;
-    private ElronixSoundPlayer? _zSound;
-    private ElronixAnimator? _zAnim;
+    private ElronixSoundPlayer? _sound;
+    private ElronixAnimator? _anim;
 
     // Horizontal edge distance considering capsule radius (projection XZ)
     internal static float GetHorizontalEdgeDistance(Vector3 selfPos, HurtBox target)
@@ -115,8 +115,8 @@ public sealed class SpecialSpinSlam : BaseSkillState
         Transform? modelT = GetModelTransform();
         if (modelT)
         {
-            _zAnim = modelT.GetComponent<ElronixAnimator>();
-            _zSound = modelT.GetComponent<ElronixSoundPlayer>();
+            _anim = modelT.GetComponent<ElronixAnimator>();
+            _sound = modelT.GetComponent<ElronixSoundPlayer>();
         }
 
         // Spin length scales with attack speed, which is floored at 0.25 so the spin never exceeds
@@ -135,9 +135,9 @@ public sealed class SpecialSpinSlam : BaseSkillState
         float spinClipDuration = ElronixAssetPack.PoseClips["spin"].Duration;
         // Playback rate is clip length over spin length. For example, a 2.5s clip over a 1.25s
         // spin plays at 2x.
-        SyncElronixAnimMsg.PlaySynced(characterBody, _zAnim, "spin", 0.08f, spinClipDuration / _spinTotalDuration);
-        _zAnim?.SetPillarTrail(true, aoeMult);
-        _zSound?.Play("spin_1", 0.85f, 26f, 0.94f, 1.06f);
+        SyncElronixAnimMsg.PlaySynced(characterBody, _anim, "spin", 0.08f, spinClipDuration / _spinTotalDuration);
+        _anim?.SetPillarTrail(true, aoeMult);
+        _sound?.Play("spin_1", 0.85f, 26f, 0.94f, 1.06f);
     }
 
     private void TriggerSpinDash(float dashDur)
@@ -162,7 +162,7 @@ public sealed class SpecialSpinSlam : BaseSkillState
     {
         float aoeMult = _rage ? _rage.GetAoeMultiplier() : 1f;
         float spinRadius = SpinHitRadius * aoeMult;
-        _zSound?.Play(spinNum == 1 ? "spin_2" : "swing_2", 0.85f, 26f, 0.94f, 1.06f);
+        _sound?.Play(spinNum == 1 ? "spin_2" : "swing_2", 0.85f, 26f, 0.94f, 1.06f);
 
         // Spin arc plays on every instance — cosmetic only
         ElronixVFX.SpawnSpinVortex(transform.position, spinRadius, aoeMult);
@@ -189,7 +189,7 @@ public sealed class SpecialSpinSlam : BaseSkillState
 
         if (res.hitCount > 0)
         {
-            _zSound?.Play("impact_2", 0.85f, 26f, 0.94f, 1.06f);
+            _sound?.Play("impact_2", 0.85f, 26f, 0.94f, 1.06f);
             // Anchor the impact flash on the first hit point, else its hurtbox, else the blast origin.
             Vector3 impactPoint = transform.position + Vector3.up * 1.85f;
             if (res.hitPoints != null && res.hitPoints.Length > 0)
@@ -335,7 +335,7 @@ public sealed class SpecialSpinSlam : BaseSkillState
     public override void OnExit()
     {
         // Turns the trail off on any exit, including interruption.
-        _zAnim?.SetPillarTrail(false, 1f);
+        _anim?.SetPillarTrail(false, 1f);
         base.OnExit();
     }
 

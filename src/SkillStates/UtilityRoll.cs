@@ -25,7 +25,7 @@ public sealed class UtilityRoll : BaseSkillState
     private bool _landedRage;
     private OverlapAttack? _attack;
     private ElronixRageController? _rage;
-    private ElronixSoundPlayer? _zSound;
+    private ElronixSoundPlayer? _sound;
     private Transform? _hitBoxT;
     private Vector3 _baseHitScale;
 
@@ -50,11 +50,11 @@ public sealed class UtilityRoll : BaseSkillState
         if (modelT)
         {
             ElronixAnimator anim = modelT.GetComponent<ElronixAnimator>();
-            _zSound = modelT.GetComponent<ElronixSoundPlayer>();
+            _sound = modelT.GetComponent<ElronixSoundPlayer>();
             // Stretch the authored roll so it spans this entity state.
             float rollClipDuration = ElronixAssetPack.PoseClips["roll"].Duration;
             SyncElronixAnimMsg.PlaySynced(characterBody, anim, "roll", 0.06f, rollClipDuration / _duration);
-            _zSound?.PlayRandom(new[] { "roll_1", "roll_2" }, 0.85f, 26f, 0.94f, 1.06f);
+            _sound?.PlayRandom(new[] { "roll_1", "roll_2" }, 0.85f, 26f, 0.94f, 1.06f);
         }
         ElronixVFX.SpawnDashStart(transform.position, _dashDir, _aoeMult);
 
@@ -134,7 +134,7 @@ public sealed class UtilityRoll : BaseSkillState
                     if (damageThisTick)
                     {
                         _hitPauseTimer = 0.045f;
-                        _zSound?.Play("roll_impact", 0.85f, 26f, 0.94f, 1.06f);
+                        _sound?.Play("roll_impact", 0.85f, 26f, 0.94f, 1.06f);
                         ElronixVFX.SpawnDashRamImpact(transform.position + _dashDir * 1.8f, _dashDir, _aoeMult);
                         // Landed-attack notice at most once per roll.
                         if (!_landedRage) { _landedRage = true; _rage?.NotifyLandedAttackAuthority(5f); }
