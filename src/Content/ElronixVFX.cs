@@ -871,8 +871,8 @@ namespace DordaRio.Content
         {
             // The slam circle uses 85% of the wave width. height is not read here.
             SpawnTerrainSlam(origin, width * 0.85f, isMega, aoeMult);
-            GameObject wavRunner = new GameObject("ElronixForwardWave");
-            wavRunner.AddComponent<ElronixForwardWaveRunner>().Init(origin, forwardDir, width, stepDist, segments, isMega, aoeMult, onSegmentHit, onComplete);
+            GameObject waveRunner = new GameObject("ElronixForwardWave");
+            waveRunner.AddComponent<ElronixForwardWaveRunner>().Init(origin, forwardDir, width, stepDist, segments, isMega, aoeMult, onSegmentHit, onComplete);
         }
 
         public static void SpawnBerserkEruption(Vector3 center, float radius)

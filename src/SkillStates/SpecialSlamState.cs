@@ -241,7 +241,7 @@ public sealed class SpecialSlamState : BaseSkillState
 
                 // Surround blast at the slam point. It fires before the wave, and every hurtbox it hits
                 // is added to the wave's ignore list so each target takes damage from only one of the two.
-                BlastAttack ringBattack = new BlastAttack
+                BlastAttack ringBlast = new BlastAttack
                 {
                     attacker = gameObject,
                     inflictor = gameObject,
@@ -259,7 +259,7 @@ public sealed class SpecialSlamState : BaseSkillState
                 };
                 // Fires before any wave frame, so its hits can be added to the wave's ignore list
                 // first.
-                BlastAttack.Result ringRes = ringBattack.Fire();
+                BlastAttack.Result ringRes = ringBlast.Fire();
                 if (waveAttack != null && ringRes.hitPoints != null)
                 {
                     for (int i = 0; i < ringRes.hitPoints.Length; i++)

@@ -43,8 +43,8 @@ public sealed class SpecialSpinSlam : BaseSkillState
         if (!target) return 0f;
         // Measuring to the collider's closest point rather than its centre makes large enemies
         // count as close sooner.
-        Vector3 editPos = target.collider ? target.collider.ClosestPoint(selfPos) : target.transform.position;
-        float dist = Vector2.Distance(new Vector2(selfPos.x, selfPos.z), new Vector2(editPos.x, editPos.z));
+        Vector3 edgePos = target.collider ? target.collider.ClosestPoint(selfPos) : target.transform.position;
+        float dist = Vector2.Distance(new Vector2(selfPos.x, selfPos.z), new Vector2(edgePos.x, edgePos.z));
         // A fixed 1.2 is subtracted from the flat distance and the result is clamped at 0. For
         // example, 3.0 away gives 1.8, and anything within 1.2 gives 0.
         return Mathf.Max(0f, dist - 1.2f);
