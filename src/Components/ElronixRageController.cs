@@ -5,6 +5,7 @@ using RoR2;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
+using DordaRio.Content;
 
 namespace DordaRio.Components
 {
@@ -197,7 +198,7 @@ namespace DordaRio.Components
                 if (now)
                 {
                     _sound?.Play("berserk_roar", 1f, 50f, 0.94f, 1.06f);
-                    DordaRio.Content.ElronixVFX.SpawnBerserkEruption(transform.position, 4.5f * GetAoeMultiplier());
+                    ElronixVFX.SpawnBerserkEruption(transform.position, 4.5f * GetAoeMultiplier());
                 }
             }
         }
@@ -212,7 +213,7 @@ namespace DordaRio.Components
 
             if (_body && _body.modelLocator && _body.modelLocator.modelTransform)
             {
-                _body.modelLocator.modelTransform.localScale = Vector3.one * (1.725f * _currentScaleMult);
+                _body.modelLocator.modelTransform.localScale = Vector3.one * (ElronixSurvivor.ModelScale * _currentScaleMult);
             }
         }
 
@@ -334,7 +335,7 @@ namespace DordaRio.Components
 
         private static void OnGetStatCoefficients(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
-            if (!sender || sender.bodyIndex != DordaRio.Content.ElronixSurvivor.ElronixBodyIndex) return;
+            if (!sender || sender.bodyIndex != ElronixSurvivor.ElronixBodyIndex) return;
             int r = RageStackBuff ? sender.GetBuffCount(RageStackBuff) : 0;
             bool mx = MaxRageBuff && sender.HasBuff(MaxRageBuff);
             if (!(RageCappedBuff && sender.HasBuff(RageCappedBuff)))

@@ -129,7 +129,7 @@ namespace DordaRio.Components
             int cur = rage.Rage;
             // The cap is floored at 30, so the division never divides by zero. For example, 45
             // rage with a cap of 60 fills 0.75.
-            int cap = Mathf.Max(30, rage.CurrentMaxRage);
+            int cap = Mathf.Max(ElronixRageController.BaseMaxRage, rage.CurrentMaxRage);
             bool full = rage.IsMaxRage;
             bool isAbsoluteCap = rage.IsRageCapped;
 
@@ -165,12 +165,12 @@ namespace DordaRio.Components
             {
                 // The tick marks the 30-rage berserk point and only shows when the cap exceeds it.
                 // With a cap of 60 it sits at 0.5.
-                bool tickVisible = cap > 30;
+                bool tickVisible = cap > ElronixRageController.BaseMaxRage;
                 if (_thresholdTick.gameObject.activeSelf != tickVisible) _thresholdTick.gameObject.SetActive(tickVisible);
 
                 if (tickVisible)
                 {
-                    float t = Mathf.Clamp01(30f / cap);
+                    float t = Mathf.Clamp01(ElronixRageController.BaseMaxRage / (float)cap);
                     _thresholdTick.anchorMin = new Vector2(t, 0f);
                     _thresholdTick.anchorMax = new Vector2(t, 1f);
                     _thresholdTick.anchoredPosition = Vector2.zero;

@@ -222,7 +222,7 @@ namespace DordaRio.SkillStates
                         _sound?.PlayRandom(new[] { "impact_1", "impact_2", "impact_3" },
                             volume: 0.85f, maxDistance: 26f, pitchMin: 0.94f, pitchMax: 1.06f);
                         ElronixVFX.SpawnImpactBurst(hits[0].transform.position, 2.2f * aoe);
-                        _rage?.NotifyLandedAttackAuthority(5f);
+                        _rage?.NotifyLandedAttackAuthority(ElronixRageController.RagePerLandedAttack);
                         // The rage controller is credited once per landed swing and once per enemy
                         // hit.
                         _rage?.NotifyEnemyHitsForBarrierAuthority(hits.Count);

@@ -184,8 +184,8 @@ public sealed class SpecialSlamState : BaseSkillState
                     // The hitbox sits under the model, so its scale is divided by the model scale.
                     Transform waveBoxT = waveGroup.hitBoxes[0].transform;
                     Transform? modelTr = GetModelTransform();
-                    // Falls back to 1.725 when the model is missing or its scale is near zero.
-                    float modelScaleX = modelTr && modelTr.localScale.x > 0.01f ? modelTr.localScale.x : 1.725f;
+                    // Falls back to ModelScale when the model is missing or its scale is near zero.
+                    float modelScaleX = modelTr && modelTr.localScale.x > 0.01f ? modelTr.localScale.x : ElronixSurvivor.ModelScale;
                     int myGen = ++_waveGen;
                     // The box is 25% longer than the wave. Dividing by model scale keeps the world
                     // size right, so a width of 6.5 at scale 1.725 becomes a local width of about
@@ -223,7 +223,7 @@ public sealed class SpecialSlamState : BaseSkillState
                         {
                             // The landed-attack notice is sent at most once per slam, shared with
                             // the ring blast.
-                            if (!grantedRage) { grantedRage = true; _rage?.NotifyLandedAttackAuthority(5f); }
+                            if (!grantedRage) { grantedRage = true; _rage?.NotifyLandedAttackAuthority(ElronixRageController.RagePerLandedAttack); }
                             _rage?.NotifyEnemyHitsForBarrierAuthority(results.Count);
                         }
                     };
@@ -272,7 +272,7 @@ public sealed class SpecialSlamState : BaseSkillState
                 {
                     // Marks the rage notice as sent so the wave does not repeat it.
                     grantedRage = true;
-                    _rage?.NotifyLandedAttackAuthority(5f);
+                    _rage?.NotifyLandedAttackAuthority(ElronixRageController.RagePerLandedAttack);
                     _rage?.NotifyEnemyHitsForBarrierAuthority(ringRes.hitCount);
                 }
             }

@@ -45,9 +45,9 @@ public sealed class SpecialSpinSlam : BaseSkillState
         // count as close sooner.
         Vector3 edgePos = target.collider ? target.collider.ClosestPoint(selfPos) : target.transform.position;
         float dist = Vector2.Distance(new Vector2(selfPos.x, selfPos.z), new Vector2(edgePos.x, edgePos.z));
-        // A fixed 1.2 is subtracted from the flat distance and the result is clamped at 0. For
-        // example, 3.0 away gives 1.8, and anything within 1.2 gives 0.
-        return Mathf.Max(0f, dist - 1.2f);
+        // The body's capsule radius (1.2) is subtracted from the flat distance and the result is
+        // clamped at 0. For example, 3.0 away gives 1.8, and anything within 1.2 gives 0.
+        return Mathf.Max(0f, dist - ElronixSurvivor.CapsuleRadius);
     }
 
     // Shared gap-closer target picker used by both SpecialSpinSlam and SpecialSlamState.
@@ -200,7 +200,7 @@ public sealed class SpecialSpinSlam : BaseSkillState
                 else if (hp.hurtBox) impactPoint = hp.hurtBox.transform.position;
             }
             ElronixVFX.SpawnImpactBurst(impactPoint, 1.8f * aoeMult);
-            _rage?.NotifyLandedAttackAuthority(5f);
+            _rage?.NotifyLandedAttackAuthority(ElronixRageController.RagePerLandedAttack);
             _rage?.NotifyEnemyHitsForBarrierAuthority(res.hitCount);
         }
     }

@@ -137,7 +137,7 @@ public sealed class UtilityRoll : BaseSkillState
                         _sound?.Play("roll_impact", 0.85f, 26f, 0.94f, 1.06f);
                         ElronixVFX.SpawnDashRamImpact(transform.position + _dashDir * 1.8f, _dashDir, _aoeMult);
                         // Landed-attack notice at most once per roll.
-                        if (!_landedRage) { _landedRage = true; _rage?.NotifyLandedAttackAuthority(5f); }
+                        if (!_landedRage) { _landedRage = true; _rage?.NotifyLandedAttackAuthority(ElronixRageController.RagePerLandedAttack); }
                         _rage?.NotifyEnemyHitsForBarrierAuthority(newHits);
                     }
                 }
