@@ -499,7 +499,7 @@ namespace DordaRio.Content
             swingCenter.transform.SetParent(mdl.transform, false);
             // These positions are local to mdl and so are scaled by ModelScale. MuzzleCenter at
             // (0, 1.6, 1) ends up about 2.76 up and 1.73 forward on the body.
-            swingCenter.transform.localPosition = new Vector3(0f, DisplayModelScale, 1.5f);
+            swingCenter.transform.localPosition = new Vector3(0f, 1.15f, 1.5f);
             var muzzleCenter = new GameObject("MuzzleCenter");
             muzzleCenter.transform.SetParent(mdl.transform, false);
             muzzleCenter.transform.localPosition = new Vector3(0f, 1.6f, 1f);
@@ -647,9 +647,7 @@ namespace DordaRio.Content
             var primaryCleave = ScriptableObject.CreateInstance<SteppedSkillDef>();
             // Three steps, which the stepped skill cycles through on successive uses.
             primaryCleave.stepCount = 3;
-            // The grace window takes CapsuleRadius, so it is 1.2 seconds, and it changes if the
-            // capsule radius changes.
-            primaryCleave.stepGraceDuration = CapsuleRadius;
+            primaryCleave.stepGraceDuration = 1.2f;
             primaryCleave.skillName = "ElronixPrimary";
             primaryCleave.skillNameToken = "ELRONIX_PRIMARY_NAME";
             primaryCleave.skillDescriptionToken = "ELRONIX_PRIMARY_DESC";
