@@ -116,7 +116,7 @@ namespace DordaRio.Components
 
         private void HealthComponent_TakeDamageProcess(On.RoR2.HealthComponent.orig_TakeDamageProcess orig, HealthComponent self, DamageInfo damageInfo)
         {
-            orig.Invoke(self, damageInfo);
+            orig(self, damageInfo);
             if (NetworkServer.active && self == _health && damageInfo != null && damageInfo.damage > 0f)
             {
                 _graceTimer = GraceDuration;
@@ -206,8 +206,7 @@ namespace DordaRio.Components
         private void LateUpdate()
         {
             // Dilate model by 30% during max rage
-            bool shouldScale = IsMaxRage;
-            float targetScaleMult = shouldScale ? 1.3f : 1.0f;
+            float targetScaleMult = IsMaxRage ? 1.3f : 1.0f;
             
             _currentScaleMult = Mathf.MoveTowards(_currentScaleMult, targetScaleMult, Time.deltaTime * 1.6f);
 

@@ -133,8 +133,7 @@ namespace DordaRio.Components
             bool full = rage.IsMaxRage;
             bool isAbsoluteCap = rage.IsRageCapped;
 
-            float fillAmt = Mathf.Clamp01((float)cur / cap);
-            _fill.fillAmount = fillAmt;
+            _fill.fillAmount = Mathf.Clamp01((float)cur / cap);
 
             // The absolute-cap check comes first, so its faster pulse wins over the full-rage
             // pulse.

@@ -60,7 +60,7 @@ namespace DordaRio.Content
         /// The hook is a coroutine. Yielding the original first lets the catalog finish loading
         /// before the lookup; any earlier lookup would not find the body.
         /// </summary>
-        private static System.Collections.IEnumerator BodyCatalog_Init(On.RoR2.BodyCatalog.orig_Init orig)
+        private static IEnumerator BodyCatalog_Init(On.RoR2.BodyCatalog.orig_Init orig)
         {
             yield return orig();
             // The name must match the one given to InstantiateClone in BuildBodyPrefab. Until this
@@ -345,7 +345,7 @@ namespace DordaRio.Content
                 RootObject = mdl,
                 RendererInfos = cm.baseRendererInfos,
                 GameObjectActivations = BuildActivations(false),
-                BaseSkins = System.Array.Empty<SkinDef>()
+                BaseSkins = Array.Empty<SkinDef>()
             });
 
             // It takes the default skin as its base and differs only in which objects are

@@ -1,27 +1,26 @@
 using UnityEngine;
 using EntityStates;
-
-using UnityEngine;
+using DordaRio.Components;
 
 namespace DordaRio.SkillStates
 {
-    public sealed class ElronixMain : EntityStates.GenericCharacterMain
+    public sealed class ElronixMain : GenericCharacterMain
     {
-        private Components.ElronixAnimator _anim;
-        private Components.ElronixSoundPlayer _sound;
-        private Components.ElronixRageController _rage;
+        private ElronixAnimator _anim;
+        private ElronixSoundPlayer _sound;
+        private ElronixRageController _rage;
         private float _stepTimer;
         private int _lastJumpCount;
 
         public override void OnEnter()
         {
             base.OnEnter();
-            _rage = characterBody ? characterBody.GetComponent<Components.ElronixRageController>() : null;
+            _rage = characterBody ? characterBody.GetComponent<ElronixRageController>() : null;
             var modelTransform = GetModelTransform();
             if (modelTransform)
             {
-                _anim = modelTransform.GetComponent<Components.ElronixAnimator>();
-                _sound = modelTransform.GetComponent<Components.ElronixSoundPlayer>();
+                _anim = modelTransform.GetComponent<ElronixAnimator>();
+                _sound = modelTransform.GetComponent<ElronixSoundPlayer>();
             }
         }
 

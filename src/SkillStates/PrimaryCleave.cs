@@ -156,7 +156,7 @@ namespace DordaRio.SkillStates
                     : SpecialSpinSlam.FindGapCloseTarget(
                         characterBody, GetTeam(), ray,
                         60f,
-                        RoR2.BullseyeSearch.SortMode.Angle);
+                        BullseyeSearch.SortMode.Angle);
             }
 
             if (isAuthority && characterMotor && fixedAge >= _lungeStartTime && fixedAge <= _lungeEndTime)

@@ -32,7 +32,7 @@ namespace DordaRio.SkillStates
         private ElronixSoundPlayer _sound;
 
         private ElronixRageController _rage;
-        private DordaRio.Content.ElronixBoulderHandCharge _handCharge;
+        private ElronixBoulderHandCharge _handCharge;
         private CrosshairUtils.OverrideRequest _crosshairOverride;
         private bool _transitionedToThrow;
 
@@ -357,7 +357,7 @@ namespace DordaRio.SkillStates
                                 ? hit.hurtBox.healthComponent.body
                                 : null;
                             if (body)
-                                body.ApplyBuff(RoR2.RoR2Content.Buffs.Weak.buffIndex, 1, 8f);
+                                body.ApplyBuff(RoR2Content.Buffs.Weak.buffIndex, 1, 8f);
                         }
                     }
                     // The barrier credit only happens when the blast hits something.

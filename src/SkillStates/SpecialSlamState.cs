@@ -101,7 +101,7 @@ public sealed class SpecialSlamState : BaseSkillState
             if (isAuthority && !_lungeStarted && fixedAge >= _lungeStartTime)
             {
                 _lungeStarted = true;
-                _lungeTarget = SpecialSpinSlam.FindGapCloseTarget(characterBody, GetTeam(), aimR, 45f, RoR2.BullseyeSearch.SortMode.Angle);
+                _lungeTarget = SpecialSpinSlam.FindGapCloseTarget(characterBody, GetTeam(), aimR, 45f, BullseyeSearch.SortMode.Angle);
             }
         }
 

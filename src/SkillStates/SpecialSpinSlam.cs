@@ -51,13 +51,13 @@ public sealed class SpecialSpinSlam : BaseSkillState
     }
 
     // Shared gap-closer target picker used by both SpecialSpinSlam and SpecialSlamState.
-    internal static HurtBox? FindGapCloseTarget(CharacterBody? body, TeamIndex team, Ray aim, float maxAngle = 45f, RoR2.BullseyeSearch.SortMode sortMode = RoR2.BullseyeSearch.SortMode.Angle)
+    internal static HurtBox? FindGapCloseTarget(CharacterBody? body, TeamIndex team, Ray aim, float maxAngle = 45f, BullseyeSearch.SortMode sortMode = BullseyeSearch.SortMode.Angle)
     {
         // Living enemies within 24 units and maxAngle degrees of the aim ray, with line of sight,
         // one hurtbox per entity.
-        RoR2.BullseyeSearch bullseyeSearch = new()
+        BullseyeSearch bullseyeSearch = new()
         {
-            teamMaskFilter = RoR2.TeamMask.GetEnemyTeams(team),
+            teamMaskFilter = TeamMask.GetEnemyTeams(team),
             searchOrigin = aim.origin,
             searchDirection = aim.direction,
             maxDistanceFilter = 24f,
@@ -82,14 +82,14 @@ public sealed class SpecialSpinSlam : BaseSkillState
     // Capsule-radius-aware proximity check: true if any cone-filtered target's horizontal edge distance is within maxEdgeDist.
     internal static bool HasCloseEnemyInCone(CharacterBody? body, TeamIndex team, Ray aim, float maxAngle = 60f, float maxEdgeDist = 1f)
     {
-        RoR2.BullseyeSearch bullseyeSearch = new()
+        BullseyeSearch bullseyeSearch = new()
         {
-            teamMaskFilter = RoR2.TeamMask.GetEnemyTeams(team),
+            teamMaskFilter = TeamMask.GetEnemyTeams(team),
             searchOrigin = aim.origin,
             searchDirection = aim.direction,
             maxDistanceFilter = 10f,
             maxAngleFilter = maxAngle,
-            sortMode = RoR2.BullseyeSearch.SortMode.Distance,
+            sortMode = BullseyeSearch.SortMode.Distance,
             filterByLoS = true,
             filterByDistinctEntity = true
         };
@@ -148,7 +148,7 @@ public sealed class SpecialSpinSlam : BaseSkillState
         Ray aimR = GetAimRay();
 
         // The target is picked fresh at each dash, so the second dash can retarget.
-        _spinLungeTarget = FindGapCloseTarget(characterBody, GetTeam(), aimR, 45f, RoR2.BullseyeSearch.SortMode.Angle);
+        _spinLungeTarget = FindGapCloseTarget(characterBody, GetTeam(), aimR, 45f, BullseyeSearch.SortMode.Angle);
 
         Vector3 mv = inputBank ? inputBank.moveVector : Vector3.zero;
         // Move input wins over aim. Aim is flattened to the ground plane, and body forward is used
@@ -194,7 +194,7 @@ public sealed class SpecialSpinSlam : BaseSkillState
             Vector3 impactPoint = transform.position + Vector3.up * 1.85f;
             if (res.hitPoints != null && res.hitPoints.Length > 0)
             {
-                RoR2.BlastAttack.HitPoint hp = res.hitPoints[0];
+                BlastAttack.HitPoint hp = res.hitPoints[0];
                 // A zero hitPosition is treated as unset.
                 if (hp.hitPosition != Vector3.zero) impactPoint = hp.hitPosition;
                 else if (hp.hurtBox) impactPoint = hp.hurtBox.transform.position;

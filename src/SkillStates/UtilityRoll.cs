@@ -44,7 +44,7 @@ public sealed class UtilityRoll : BaseSkillState
 
         // Buffs are added and removed only on the server.
         if (NetworkServer.active && characterBody)
-            characterBody.AddBuff(RoR2.RoR2Content.Buffs.ArmorBoost);
+            characterBody.AddBuff(RoR2Content.Buffs.ArmorBoost);
 
         Transform? modelT = GetModelTransform();
         if (modelT)
@@ -165,8 +165,8 @@ public sealed class UtilityRoll : BaseSkillState
     public override void OnExit()
     {
         // Removes the buff only if present.
-        if (NetworkServer.active && characterBody && characterBody.HasBuff(RoR2.RoR2Content.Buffs.ArmorBoost))
-            characterBody.RemoveBuff(RoR2.RoR2Content.Buffs.ArmorBoost);
+        if (NetworkServer.active && characterBody && characterBody.HasBuff(RoR2Content.Buffs.ArmorBoost))
+            characterBody.RemoveBuff(RoR2Content.Buffs.ArmorBoost);
         if (_hitBoxT) _hitBoxT.localScale = _baseHitScale;
         base.OnExit();
     }
