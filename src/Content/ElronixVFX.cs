@@ -163,8 +163,6 @@ namespace DordaRio.Content
             CreateBoulderProjectile();
         }
 
-        #region Public API — Attacks
-
         /// <summary>
         /// Builds the streak texture and material once and caches it. Callers wrap it in new
         /// Material(...) per object, so per-instance colour changes stay off this shared instance.
@@ -301,16 +299,12 @@ namespace DordaRio.Content
         /// </summary>
         private static GameObject MakeSilentVfxClone(string addressableKey, Color? recolor = null)
         {
-            GameObject clone;
-            {
-                var handle = Addressables.LoadAssetAsync<GameObject>(addressableKey);
-                GameObject src = handle.WaitForCompletion();
-                if (!src) return null;
+            GameObject src = Addressables.LoadAssetAsync<GameObject>(addressableKey).WaitForCompletion();
+            if (!src) return null;
 
-                // Passing false keeps the clone out of network registration. That matches
-                // stripping NetworkIdentity below, because these clones are only spawned locally.
-                clone = PrefabAPI.InstantiateClone(src, src.name + "_ElronixSilent", false);
-            }
+            // Passing false keeps the clone out of network registration. That matches stripping
+            // NetworkIdentity below, because these clones are only spawned locally.
+            GameObject clone = PrefabAPI.InstantiateClone(src, src.name + "_ElronixSilent", false);
 
             // DestroyImmediate removes components at once, so the later GetComponentsInChildren
             // passes on this prefab no longer see them. A deferred Destroy would leave them in
@@ -394,11 +388,7 @@ namespace DordaRio.Content
 
         private static void CreateBoulderProjectile()
         {
-            GameObject original;
-            {
-                var handle = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Titan/TitanRockProjectile.prefab");
-                original = handle.WaitForCompletion();
-            }
+            GameObject original = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Titan/TitanRockProjectile.prefab").WaitForCompletion();
             GameObject prefab = PrefabAPI.InstantiateClone(original, "ElronixBoulderProjectile");
 
             // Homing, target-finding and anti-gravity components are stripped from the Titan rock,
@@ -414,11 +404,7 @@ namespace DordaRio.Content
             foreach (ProjectileTargetComponent target in prefab.GetComponentsInChildren<ProjectileTargetComponent>(true))
                 UnityEngine.Object.DestroyImmediate(target);
 
-            GameObject grandparentBoulder;
-            {
-                var bHandle = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Grandparent/GrandparentMiniBoulderGhost.prefab");
-                grandparentBoulder = bHandle.WaitForCompletion();
-            }
+            GameObject grandparentBoulder = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Grandparent/GrandparentMiniBoulderGhost.prefab").WaitForCompletion();
             // The ghost is assembled as a temporary scene object, cloned into a prefab, and the
             // temporary object is destroyed right after.
             GameObject customGhost = new GameObject("ElronixBoulderGhost");
@@ -540,7 +526,7 @@ namespace DordaRio.Content
             Vector3 normal = Vector3.up;
             // The ray starts 4 units above pos and travels 14, so it finds ground up to 10 below
             // pos. On a miss, pos and a straight-up normal are used.
-            if (Physics.Raycast(pos + Vector3.up * 4f, Vector3.down, out RaycastHit hit, 14f, (int)LayerIndex.world.mask))
+            if (Physics.Raycast(pos + Vector3.up * 4f, Vector3.down, out RaycastHit hit, 14f, LayerIndex.world.mask))
             {
                 groundPos = hit.point;
                 normal = hit.normal;
@@ -607,7 +593,7 @@ namespace DordaRio.Content
                 Vector3 rayOrigin = center + Vector3.up * 1.0f;
                 // The crater ray starts 1 unit above the centre and reaches 4.5 * aoeMult below
                 // it. With no ground in reach, no crater is placed.
-                if (Physics.Raycast(rayOrigin, Vector3.down, out RaycastHit craterHit, 4.5f * aoeMult + 1.0f, (int)LayerIndex.world.mask))
+                if (Physics.Raycast(rayOrigin, Vector3.down, out RaycastHit craterHit, 4.5f * aoeMult + 1.0f, LayerIndex.world.mask))
                 {
                     GameObject decal = new GameObject("ElronixBoulderCraterDecal") { transform = { position = craterHit.point, rotation = Quaternion.Euler(90f, UnityEngine.Random.Range(0f, 360f), 0f) } };
                     float w = radius * 1.55f;
@@ -627,7 +613,7 @@ namespace DordaRio.Content
         {
             Vector3 bubbleCenter = center + Vector3.up * 1.4f;
             Vector3 groundPos = center;
-            if (Physics.Raycast(center + Vector3.up * 3f, Vector3.down, out RaycastHit hit, 12f, (int)LayerIndex.world.mask))
+            if (Physics.Raycast(center + Vector3.up * 3f, Vector3.down, out RaycastHit hit, 12f, LayerIndex.world.mask))
                 groundPos = hit.point;
 
             // Blast sphere around the bubble center.
@@ -787,7 +773,6 @@ namespace DordaRio.Content
 
         public static void SpawnSpinVortex(Vector3 center, float radius, float aoeMult)
         {
-            float coreR = radius;
             Vector3 pos = center + Vector3.up * 1.85f;
 
             // Five stacked vortex streamer rings with alternating spin
@@ -805,7 +790,7 @@ namespace DordaRio.Content
 
                 for (int i = 0; i < ringMul.Length; i++)
                 {
-                    float r = coreR * ringMul[i];
+                    float r = radius * ringMul[i];
                     GameObject ring = new GameObject($"ElronixSpinSlash_{i}")
                     {
                         transform = {
@@ -830,8 +815,8 @@ namespace DordaRio.Content
             }
 
             // Dust: inner circle plus a wider, slightly raised one
-            SpawnSpinDustCircle(pos, coreR * 0.50f, 14, aoeMult);
-            SpawnSpinDustCircle(pos + Vector3.up * 0.15f, coreR * 0.78f, 20, aoeMult);
+            SpawnSpinDustCircle(pos, radius * 0.50f, 14, aoeMult);
+            SpawnSpinDustCircle(pos + Vector3.up * 0.15f, radius * 0.78f, 20, aoeMult);
         }
 
         private static void SpawnSpinDustCircle(Vector3 pos, float circleRadius, int count, float aoeMult)
@@ -1050,7 +1035,7 @@ namespace DordaRio.Content
                 var emission = ps.emission;
                 emission.enabled = true;
                 emission.rateOverTime = new ParticleSystem.MinMaxCurve(0f);
-                emission.SetBursts(new ParticleSystem.Burst[] { new ParticleSystem.Burst(0f, (short)1) });
+                emission.SetBursts(new ParticleSystem.Burst[] { new ParticleSystem.Burst(0f, 1) });
 
                 var size = ps.sizeOverLifetime;
                 size.enabled = true;
@@ -1099,7 +1084,7 @@ namespace DordaRio.Content
         {
             Vector3 groundPos = center;
             Vector3 normal = Vector3.up;
-            if (Physics.Raycast(center + Vector3.up * 4f, Vector3.down, out RaycastHit hit, 14f, (int)LayerIndex.world.mask))
+            if (Physics.Raycast(center + Vector3.up * 4f, Vector3.down, out RaycastHit hit, 14f, LayerIndex.world.mask))
             {
                 groundPos = hit.point;
                 normal = hit.normal;
@@ -1138,7 +1123,7 @@ namespace DordaRio.Content
                 Vector3 rayOrigin = groundPos + offset + Vector3.up * 6f;
                 // The ray starts 6 above the ground point and reaches 8 below it. A miss skips
                 // that spike, so fewer spikes than spikeCount can appear.
-                if (Physics.Raycast(rayOrigin, Vector3.down, out RaycastHit spikeHit, 14f, (int)LayerIndex.world.mask))
+                if (Physics.Raycast(rayOrigin, Vector3.down, out RaycastHit spikeHit, 14f, LayerIndex.world.mask))
                 {
                     float spikeScale = (isMega ? UnityEngine.Random.Range(1.4f, 2.3f) : UnityEngine.Random.Range(0.9f, 1.5f)) * aoeMult;
                     SpawnRockSpike(spikeHit.point, spikeHit.normal, spikeScale);
@@ -1187,7 +1172,7 @@ namespace DordaRio.Content
                 // side is -1 then +1, placing one spike on each flank at 0.34 × width, randomised
                 // by 0.75 to 1.15.
                 Vector3 sideOrigin = groundPos + sideDir * (side * width * 0.34f * UnityEngine.Random.Range(0.75f, 1.15f)) + Vector3.up * 6f;
-                if (Physics.Raycast(sideOrigin, Vector3.down, out RaycastHit hit, 16f, (int)LayerIndex.world.mask))
+                if (Physics.Raycast(sideOrigin, Vector3.down, out RaycastHit hit, 16f, LayerIndex.world.mask))
                 {
                     float size = (isMega ? UnityEngine.Random.Range(1.45f, 2.35f) : UnityEngine.Random.Range(1.0f, 1.65f)) * aoeMult;
                     SpawnRockSpike(hit.point, hit.normal, size);
@@ -1221,7 +1206,7 @@ namespace DordaRio.Content
                 transform =
                 {
                     position = groundPos - normal * (0.9f * spikeScale),
-                    rotation = (Quaternion.FromToRotation(Vector3.up, normal)) * Quaternion.Euler(UnityEngine.Random.Range(-18f, 18f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(-18f, 18f)),
+                    rotation = Quaternion.FromToRotation(Vector3.up, normal) * Quaternion.Euler(UnityEngine.Random.Range(-18f, 18f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(-18f, 18f)),
                     localScale = new Vector3(0.85f, 1.55f, 0.85f) * spikeScale
                 }
             };
@@ -1230,7 +1215,5 @@ namespace DordaRio.Content
             mr.sharedMaterial = ElronixAssetPack.Materials["rock"];
             spike.AddComponent<ElronixSpikeErupt>().Init(groundPos, normal, spikeScale);
         }
-
-        #endregion
     }
 }
